@@ -12,6 +12,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using APIXULib;
 using Android.Preferences;
+using zeusWeather.Additional_Activity;
 
 namespace zeusWeather
 {

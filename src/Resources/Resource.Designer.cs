@@ -13,8 +13,1245 @@ namespace zeusWeather
 	public partial class Resource
 	{
 		
+		public partial class Drawable
+		{
+			
+			// aapt resource value: 0x7f020000
+			public const int backgourdUvExtreme2 = 2130837504;
+			
+			// aapt resource value: 0x7f020001
+			public const int backgourdUvHigh2 = 2130837505;
+			
+			// aapt resource value: 0x7f020002
+			public const int backgourdUvImportant2 = 2130837506;
+			
+			// aapt resource value: 0x7f020003
+			public const int backgourdUvModerate2 = 2130837507;
+			
+			// aapt resource value: 0x7f020004
+			public const int backgourdUvVeryHigh2 = 2130837508;
+			
+			// aapt resource value: 0x7f020005
+			public const int background = 2130837509;
+			
+			// aapt resource value: 0x7f020006
+			public const int background_Air = 2130837510;
+			
+			// aapt resource value: 0x7f020007
+			public const int cloudy = 2130837511;
+			
+			// aapt resource value: 0x7f020008
+			public const int cloudy_Air = 2130837512;
+			
+			// aapt resource value: 0x7f020009
+			public const int clouedy2 = 2130837513;
+			
+			// aapt resource value: 0x7f02000a
+			public const int custom_dialog_bg = 2130837514;
+			
+			// aapt resource value: 0x7f02000b
+			public const int day113 = 2130837515;
+			
+			// aapt resource value: 0x7f02000c
+			public const int day116 = 2130837516;
+			
+			// aapt resource value: 0x7f02000d
+			public const int day119 = 2130837517;
+			
+			// aapt resource value: 0x7f02000e
+			public const int day122 = 2130837518;
+			
+			// aapt resource value: 0x7f02000f
+			public const int day143 = 2130837519;
+			
+			// aapt resource value: 0x7f020010
+			public const int day176 = 2130837520;
+			
+			// aapt resource value: 0x7f020011
+			public const int day179 = 2130837521;
+			
+			// aapt resource value: 0x7f020012
+			public const int day182 = 2130837522;
+			
+			// aapt resource value: 0x7f020013
+			public const int day185 = 2130837523;
+			
+			// aapt resource value: 0x7f020014
+			public const int day200 = 2130837524;
+			
+			// aapt resource value: 0x7f020015
+			public const int day227 = 2130837525;
+			
+			// aapt resource value: 0x7f020016
+			public const int day230 = 2130837526;
+			
+			// aapt resource value: 0x7f020017
+			public const int day248 = 2130837527;
+			
+			// aapt resource value: 0x7f020018
+			public const int day260 = 2130837528;
+			
+			// aapt resource value: 0x7f020019
+			public const int day263 = 2130837529;
+			
+			// aapt resource value: 0x7f02001a
+			public const int day266 = 2130837530;
+			
+			// aapt resource value: 0x7f02001b
+			public const int day281 = 2130837531;
+			
+			// aapt resource value: 0x7f02001c
+			public const int day284 = 2130837532;
+			
+			// aapt resource value: 0x7f02001d
+			public const int day293 = 2130837533;
+			
+			// aapt resource value: 0x7f02001e
+			public const int day296 = 2130837534;
+			
+			// aapt resource value: 0x7f02001f
+			public const int day299 = 2130837535;
+			
+			// aapt resource value: 0x7f020020
+			public const int day302 = 2130837536;
+			
+			// aapt resource value: 0x7f020021
+			public const int day305 = 2130837537;
+			
+			// aapt resource value: 0x7f020022
+			public const int day308 = 2130837538;
+			
+			// aapt resource value: 0x7f020023
+			public const int day311 = 2130837539;
+			
+			// aapt resource value: 0x7f020024
+			public const int day314 = 2130837540;
+			
+			// aapt resource value: 0x7f020025
+			public const int day317 = 2130837541;
+			
+			// aapt resource value: 0x7f020026
+			public const int day320 = 2130837542;
+			
+			// aapt resource value: 0x7f020027
+			public const int day323 = 2130837543;
+			
+			// aapt resource value: 0x7f020028
+			public const int day326 = 2130837544;
+			
+			// aapt resource value: 0x7f020029
+			public const int day329 = 2130837545;
+			
+			// aapt resource value: 0x7f02002a
+			public const int day332 = 2130837546;
+			
+			// aapt resource value: 0x7f02002b
+			public const int day335 = 2130837547;
+			
+			// aapt resource value: 0x7f02002c
+			public const int day338 = 2130837548;
+			
+			// aapt resource value: 0x7f02002d
+			public const int day350 = 2130837549;
+			
+			// aapt resource value: 0x7f02002e
+			public const int day353 = 2130837550;
+			
+			// aapt resource value: 0x7f02002f
+			public const int day356 = 2130837551;
+			
+			// aapt resource value: 0x7f020030
+			public const int day359 = 2130837552;
+			
+			// aapt resource value: 0x7f020031
+			public const int day362 = 2130837553;
+			
+			// aapt resource value: 0x7f020032
+			public const int day365 = 2130837554;
+			
+			// aapt resource value: 0x7f020033
+			public const int day368 = 2130837555;
+			
+			// aapt resource value: 0x7f020034
+			public const int day371 = 2130837556;
+			
+			// aapt resource value: 0x7f020035
+			public const int day374 = 2130837557;
+			
+			// aapt resource value: 0x7f020036
+			public const int day377 = 2130837558;
+			
+			// aapt resource value: 0x7f020037
+			public const int day386 = 2130837559;
+			
+			// aapt resource value: 0x7f020038
+			public const int day389 = 2130837560;
+			
+			// aapt resource value: 0x7f020039
+			public const int day392 = 2130837561;
+			
+			// aapt resource value: 0x7f02003a
+			public const int day395 = 2130837562;
+			
+			// aapt resource value: 0x7f02003b
+			public const int fog = 2130837563;
+			
+			// aapt resource value: 0x7f02003c
+			public const int heavyrain = 2130837564;
+			
+			// aapt resource value: 0x7f02003d
+			public const int ic_cloud = 2130837565;
+			
+			// aapt resource value: 0x7f02003e
+			public const int ic_error_outline_72dpi = 2130837566;
+			
+			// aapt resource value: 0x7f02003f
+			public const int ic_location = 2130837567;
+			
+			// aapt resource value: 0x7f020040
+			public const int ic_no_gps = 2130837568;
+			
+			// aapt resource value: 0x7f020041
+			public const int ic_no_wifi = 2130837569;
+			
+			// aapt resource value: 0x7f020042
+			public const int ic_share_2017 = 2130837570;
+			
+			// aapt resource value: 0x7f020043
+			public const int lightrain = 2130837571;
+			
+			// aapt resource value: 0x7f020044
+			public const int meo1 = 2130837572;
+			
+			// aapt resource value: 0x7f020045
+			public const int meo5 = 2130837573;
+			
+			// aapt resource value: 0x7f020046
+			public const int mildrain = 2130837574;
+			
+			// aapt resource value: 0x7f020047
+			public const int mist = 2130837575;
+			
+			// aapt resource value: 0x7f020048
+			public const int mist_Air = 2130837576;
+			
+			// aapt resource value: 0x7f020049
+			public const int moderaterain = 2130837577;
+			
+			// aapt resource value: 0x7f02004a
+			public const int night113 = 2130837578;
+			
+			// aapt resource value: 0x7f02004b
+			public const int night116 = 2130837579;
+			
+			// aapt resource value: 0x7f02004c
+			public const int night119 = 2130837580;
+			
+			// aapt resource value: 0x7f02004d
+			public const int night122 = 2130837581;
+			
+			// aapt resource value: 0x7f02004e
+			public const int night143 = 2130837582;
+			
+			// aapt resource value: 0x7f02004f
+			public const int night176 = 2130837583;
+			
+			// aapt resource value: 0x7f020050
+			public const int night179 = 2130837584;
+			
+			// aapt resource value: 0x7f020051
+			public const int night182 = 2130837585;
+			
+			// aapt resource value: 0x7f020052
+			public const int night185 = 2130837586;
+			
+			// aapt resource value: 0x7f020053
+			public const int night200 = 2130837587;
+			
+			// aapt resource value: 0x7f020054
+			public const int night227 = 2130837588;
+			
+			// aapt resource value: 0x7f020055
+			public const int night230 = 2130837589;
+			
+			// aapt resource value: 0x7f020056
+			public const int night248 = 2130837590;
+			
+			// aapt resource value: 0x7f020057
+			public const int night260 = 2130837591;
+			
+			// aapt resource value: 0x7f020058
+			public const int night263 = 2130837592;
+			
+			// aapt resource value: 0x7f020059
+			public const int night266 = 2130837593;
+			
+			// aapt resource value: 0x7f02005a
+			public const int night281 = 2130837594;
+			
+			// aapt resource value: 0x7f02005b
+			public const int night284 = 2130837595;
+			
+			// aapt resource value: 0x7f02005c
+			public const int night293 = 2130837596;
+			
+			// aapt resource value: 0x7f02005d
+			public const int night296 = 2130837597;
+			
+			// aapt resource value: 0x7f02005e
+			public const int night299 = 2130837598;
+			
+			// aapt resource value: 0x7f02005f
+			public const int night302 = 2130837599;
+			
+			// aapt resource value: 0x7f020060
+			public const int night305 = 2130837600;
+			
+			// aapt resource value: 0x7f020061
+			public const int night308 = 2130837601;
+			
+			// aapt resource value: 0x7f020062
+			public const int night311 = 2130837602;
+			
+			// aapt resource value: 0x7f020063
+			public const int night314 = 2130837603;
+			
+			// aapt resource value: 0x7f020064
+			public const int night317 = 2130837604;
+			
+			// aapt resource value: 0x7f020065
+			public const int night320 = 2130837605;
+			
+			// aapt resource value: 0x7f020066
+			public const int night323 = 2130837606;
+			
+			// aapt resource value: 0x7f020067
+			public const int night326 = 2130837607;
+			
+			// aapt resource value: 0x7f020068
+			public const int night329 = 2130837608;
+			
+			// aapt resource value: 0x7f020069
+			public const int night332 = 2130837609;
+			
+			// aapt resource value: 0x7f02006a
+			public const int night335 = 2130837610;
+			
+			// aapt resource value: 0x7f02006b
+			public const int night338 = 2130837611;
+			
+			// aapt resource value: 0x7f02006c
+			public const int night350 = 2130837612;
+			
+			// aapt resource value: 0x7f02006d
+			public const int night353 = 2130837613;
+			
+			// aapt resource value: 0x7f02006e
+			public const int night356 = 2130837614;
+			
+			// aapt resource value: 0x7f02006f
+			public const int night359 = 2130837615;
+			
+			// aapt resource value: 0x7f020070
+			public const int night362 = 2130837616;
+			
+			// aapt resource value: 0x7f020071
+			public const int night365 = 2130837617;
+			
+			// aapt resource value: 0x7f020072
+			public const int night368 = 2130837618;
+			
+			// aapt resource value: 0x7f020073
+			public const int night371 = 2130837619;
+			
+			// aapt resource value: 0x7f020074
+			public const int night374 = 2130837620;
+			
+			// aapt resource value: 0x7f020075
+			public const int night377 = 2130837621;
+			
+			// aapt resource value: 0x7f020076
+			public const int night386 = 2130837622;
+			
+			// aapt resource value: 0x7f020077
+			public const int night389 = 2130837623;
+			
+			// aapt resource value: 0x7f020078
+			public const int night392 = 2130837624;
+			
+			// aapt resource value: 0x7f020079
+			public const int night395 = 2130837625;
+			
+			// aapt resource value: 0x7f02007a
+			public const int nsunrise = 2130837626;
+			
+			// aapt resource value: 0x7f02007b
+			public const int nsunset = 2130837627;
+			
+			// aapt resource value: 0x7f02007c
+			public const int partlycloudy = 2130837628;
+			
+			// aapt resource value: 0x7f02007d
+			public const int partlycloudy1 = 2130837629;
+			
+			// aapt resource value: 0x7f02007e
+			public const int partlycloudy2 = 2130837630;
+			
+			// aapt resource value: 0x7f02007f
+			public const int partlycloudy3 = 2130837631;
+			
+			// aapt resource value: 0x7f020080
+			public const int snowflake = 2130837632;
+			
+			// aapt resource value: 0x7f020081
+			public const int snowy = 2130837633;
+			
+			// aapt resource value: 0x7f020082
+			public const int sun = 2130837634;
+			
+			// aapt resource value: 0x7f020083
+			public const int sunny = 2130837635;
+			
+			// aapt resource value: 0x7f020084
+			public const int sunny1 = 2130837636;
+			
+			// aapt resource value: 0x7f020085
+			public const int sunny2 = 2130837637;
+			
+			// aapt resource value: 0x7f020086
+			public const int sunny3 = 2130837638;
+			
+			// aapt resource value: 0x7f020087
+			public const int thunder = 2130837639;
+			
+			// aapt resource value: 0x7f020088
+			public const int thundershowers = 2130837640;
+			
+			// aapt resource value: 0x7f020089
+			public const int weather = 2130837641;
+			
+			// aapt resource value: 0x7f02008a
+			public const int wind = 2130837642;
+			
+			// aapt resource value: 0x7f02008b
+			public const int xs = 2130837643;
+			
+			static Drawable()
+			{
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Drawable()
+			{
+			}
+		}
+		
+		public partial class Id
+		{
+			
+			// aapt resource value: 0x7f080000
+			public const int AirImage = 2131230720;
+			
+			// aapt resource value: 0x7f080001
+			public const int CancelButton = 2131230721;
+			
+			// aapt resource value: 0x7f080002
+			public const int ChartTitleVisibility = 2131230722;
+			
+			// aapt resource value: 0x7f080003
+			public const int ChartTitleWindSpeed = 2131230723;
+			
+			// aapt resource value: 0x7f080004
+			public const int Desc = 2131230724;
+			
+			// aapt resource value: 0x7f080005
+			public const int NotificationEnablecheckBox = 2131230725;
+			
+			// aapt resource value: 0x7f080006
+			public const int NotificationSnowCheckBox = 2131230726;
+			
+			// aapt resource value: 0x7f080007
+			public const int NotificationVibrateCheckBox = 2131230727;
+			
+			// aapt resource value: 0x7f080008
+			public const int RainPrecetionPossibl = 2131230728;
+			
+			// aapt resource value: 0x7f080009
+			public const int SignUpBut = 2131230729;
+			
+			// aapt resource value: 0x7f08000a
+			public const int TextView10 = 2131230730;
+			
+			// aapt resource value: 0x7f08000b
+			public const int TextView6 = 2131230731;
+			
+			// aapt resource value: 0x7f08000c
+			public const int TextView7 = 2131230732;
+			
+			// aapt resource value: 0x7f08000d
+			public const int TextView8 = 2131230733;
+			
+			// aapt resource value: 0x7f08000e
+			public const int TextView9 = 2131230734;
+			
+			// aapt resource value: 0x7f08000f
+			public const int TextView_Five = 2131230735;
+			
+			// aapt resource value: 0x7f080010
+			public const int TextView_Four = 2131230736;
+			
+			// aapt resource value: 0x7f080011
+			public const int TextView_One = 2131230737;
+			
+			// aapt resource value: 0x7f080012
+			public const int TextView_Three = 2131230738;
+			
+			// aapt resource value: 0x7f080013
+			public const int TextView_Two = 2131230739;
+			
+			// aapt resource value: 0x7f080014
+			public const int TimerPickerbutton = 2131230740;
+			
+			// aapt resource value: 0x7f080015
+			public const int adView = 2131230741;
+			
+			// aapt resource value: 0x7f080016
+			public const int airRadion = 2131230742;
+			
+			// aapt resource value: 0x7f080017
+			public const int airVal = 2131230743;
+			
+			// aapt resource value: 0x7f080018
+			public const int buttonOk = 2131230744;
+			
+			// aapt resource value: 0x7f080019
+			public const int buttonSearch = 2131230745;
+			
+			// aapt resource value: 0x7f08001a
+			public const int cancel = 2131230746;
+			
+			// aapt resource value: 0x7f08001b
+			public const int chartPrecip = 2131230747;
+			
+			// aapt resource value: 0x7f08001c
+			public const int chartRain = 2131230748;
+			
+			// aapt resource value: 0x7f08001d
+			public const int chartSnow = 2131230749;
+			
+			// aapt resource value: 0x7f08001e
+			public const int chartTemp = 2131230750;
+			
+			// aapt resource value: 0x7f08001f
+			public const int chartView1 = 2131230751;
+			
+			// aapt resource value: 0x7f080020
+			public const int chartView2 = 2131230752;
+			
+			// aapt resource value: 0x7f080021
+			public const int chartView3 = 2131230753;
+			
+			// aapt resource value: 0x7f080022
+			public const int chartView4 = 2131230754;
+			
+			// aapt resource value: 0x7f080023
+			public const int chartView5 = 2131230755;
+			
+			// aapt resource value: 0x7f080024
+			public const int chartView6 = 2131230756;
+			
+			// aapt resource value: 0x7f080025
+			public const int chartVisKm = 2131230757;
+			
+			// aapt resource value: 0x7f080026
+			public const int chartWindKph = 2131230758;
+			
+			// aapt resource value: 0x7f080027
+			public const int chart_view_rain = 2131230759;
+			
+			// aapt resource value: 0x7f080028
+			public const int chart_view_rain_chance = 2131230760;
+			
+			// aapt resource value: 0x7f080029
+			public const int chart_view_snow_chance = 2131230761;
+			
+			// aapt resource value: 0x7f08002a
+			public const int chart_view_temp = 2131230762;
+			
+			// aapt resource value: 0x7f08002b
+			public const int chart_view_wind = 2131230763;
+			
+			// aapt resource value: 0x7f08002c
+			public const int city = 2131230764;
+			
+			// aapt resource value: 0x7f08002d
+			public const int editTextLocation = 2131230765;
+			
+			// aapt resource value: 0x7f08002e
+			public const int fabAirballoon = 2131230766;
+			
+			// aapt resource value: 0x7f08002f
+			public const int fabCake = 2131230767;
+			
+			// aapt resource value: 0x7f080030
+			public const int fabMain = 2131230768;
+			
+			// aapt resource value: 0x7f080031
+			public const int feel_like_View = 2131230769;
+			
+			// aapt resource value: 0x7f080032
+			public const int forecastday10 = 2131230770;
+			
+			// aapt resource value: 0x7f080033
+			public const int frame = 2131230771;
+			
+			// aapt resource value: 0x7f080034
+			public const int humidity = 2131230772;
+			
+			// aapt resource value: 0x7f080035
+			public const int imageView_Five = 2131230773;
+			
+			// aapt resource value: 0x7f080036
+			public const int imageView_Four = 2131230774;
+			
+			// aapt resource value: 0x7f080037
+			public const int imageView_Main = 2131230775;
+			
+			// aapt resource value: 0x7f080038
+			public const int imageView_One = 2131230776;
+			
+			// aapt resource value: 0x7f080039
+			public const int imageView_Three = 2131230777;
+			
+			// aapt resource value: 0x7f08003a
+			public const int imageView_Two = 2131230778;
+			
+			// aapt resource value: 0x7f08003b
+			public const int linePrecip = 2131230779;
+			
+			// aapt resource value: 0x7f08003c
+			public const int lineVisKm = 2131230780;
+			
+			// aapt resource value: 0x7f08003d
+			public const int lineWindKph = 2131230781;
+			
+			// aapt resource value: 0x7f08003e
+			public const int listChanceOfRain = 2131230782;
+			
+			// aapt resource value: 0x7f08003f
+			public const int listIcon = 2131230783;
+			
+			// aapt resource value: 0x7f080040
+			public const int listTempretur = 2131230784;
+			
+			// aapt resource value: 0x7f080041
+			public const int listTime = 2131230785;
+			
+			// aapt resource value: 0x7f080042
+			public const int listView1 = 2131230786;
+			
+			// aapt resource value: 0x7f080043
+			public const int listViewLocations = 2131230787;
+			
+			// aapt resource value: 0x7f080044
+			public const int listWindSpeed = 2131230788;
+			
+			// aapt resource value: 0x7f080045
+			public const int maxtemp_c = 2131230789;
+			
+			// aapt resource value: 0x7f080046
+			public const int maxwind_kph = 2131230790;
+			
+			// aapt resource value: 0x7f080047
+			public const int mintemp_c = 2131230791;
+			
+			// aapt resource value: 0x7f080048
+			public const int myWidgetV = 2131230792;
+			
+			// aapt resource value: 0x7f080049
+			public const int my_drawer_layout = 2131230793;
+			
+			// aapt resource value: 0x7f08004a
+			public const int my_main_content = 2131230794;
+			
+			// aapt resource value: 0x7f08004b
+			public const int nav_menu_About = 2131230795;
+			
+			// aapt resource value: 0x7f08004c
+			public const int nav_menu_Notification = 2131230796;
+			
+			// aapt resource value: 0x7f08004d
+			public const int nav_menu_Setting = 2131230797;
+			
+			// aapt resource value: 0x7f08004e
+			public const int nav_menu_favourite = 2131230798;
+			
+			// aapt resource value: 0x7f08004f
+			public const int nav_menu_share = 2131230799;
+			
+			// aapt resource value: 0x7f080050
+			public const int nav_view = 2131230800;
+			
+			// aapt resource value: 0x7f080051
+			public const int notificationHTempSeekBar = 2131230801;
+			
+			// aapt resource value: 0x7f080052
+			public const int notificationHTempTxt = 2131230802;
+			
+			// aapt resource value: 0x7f080053
+			public const int notificationLTempSeekBar = 2131230803;
+			
+			// aapt resource value: 0x7f080054
+			public const int notificationLTempTxt = 2131230804;
+			
+			// aapt resource value: 0x7f080055
+			public const int notificationWindPowerSeekBar = 2131230805;
+			
+			// aapt resource value: 0x7f080056
+			public const int notificationWindPowerTxt = 2131230806;
+			
+			// aapt resource value: 0x7f080057
+			public const int radial_chart_view = 2131230807;
+			
+			// aapt resource value: 0x7f080058
+			public const int radial_chart_view_Air = 2131230808;
+			
+			// aapt resource value: 0x7f080059
+			public const int radial_chart_view_rain = 2131230809;
+			
+			// aapt resource value: 0x7f08005a
+			public const int radioCelsius = 2131230810;
+			
+			// aapt resource value: 0x7f08005b
+			public const int radioFahrenheit = 2131230811;
+			
+			// aapt resource value: 0x7f08005c
+			public const int radioKilometers = 2131230812;
+			
+			// aapt resource value: 0x7f08005d
+			public const int radioMiles = 2131230813;
+			
+			// aapt resource value: 0x7f08005e
+			public const int radioT12Clock = 2131230814;
+			
+			// aapt resource value: 0x7f08005f
+			public const int radioT24Clock = 2131230815;
+			
+			// aapt resource value: 0x7f080060
+			public const int rainRadion = 2131230816;
+			
+			// aapt resource value: 0x7f080061
+			public const int sliderRain = 2131230817;
+			
+			// aapt resource value: 0x7f080062
+			public const int sliderSnowChance = 2131230818;
+			
+			// aapt resource value: 0x7f080063
+			public const int sliderUv = 2131230819;
+			
+			// aapt resource value: 0x7f080064
+			public const int sliderVal = 2131230820;
+			
+			// aapt resource value: 0x7f080065
+			public const int sliderWind = 2131230821;
+			
+			// aapt resource value: 0x7f080066
+			public const int sliding_tabs = 2131230822;
+			
+			// aapt resource value: 0x7f080067
+			public const int swipe_container = 2131230823;
+			
+			// aapt resource value: 0x7f080068
+			public const int tempText = 2131230824;
+			
+			// aapt resource value: 0x7f080069
+			public const int temperatureM = 2131230825;
+			
+			// aapt resource value: 0x7f08006a
+			public const int text = 2131230826;
+			
+			// aapt resource value: 0x7f08006b
+			public const int textClock = 2131230827;
+			
+			// aapt resource value: 0x7f08006c
+			public const int textDate = 2131230828;
+			
+			// aapt resource value: 0x7f08006d
+			public const int textDayOfTheWeek = 2131230829;
+			
+			// aapt resource value: 0x7f08006e
+			public const int textMCity = 2131230830;
+			
+			// aapt resource value: 0x7f08006f
+			public const int textMConditionText = 2131230831;
+			
+			// aapt resource value: 0x7f080070
+			public const int textMD = 2131230832;
+			
+			// aapt resource value: 0x7f080071
+			public const int textMD1 = 2131230833;
+			
+			// aapt resource value: 0x7f080072
+			public const int textMD2 = 2131230834;
+			
+			// aapt resource value: 0x7f080073
+			public const int textMD3 = 2131230835;
+			
+			// aapt resource value: 0x7f080074
+			public const int textMD4 = 2131230836;
+			
+			// aapt resource value: 0x7f080075
+			public const int textMD5 = 2131230837;
+			
+			// aapt resource value: 0x7f080076
+			public const int textMDD1 = 2131230838;
+			
+			// aapt resource value: 0x7f080077
+			public const int textMDD2 = 2131230839;
+			
+			// aapt resource value: 0x7f080078
+			public const int textMDD3 = 2131230840;
+			
+			// aapt resource value: 0x7f080079
+			public const int textMDD4 = 2131230841;
+			
+			// aapt resource value: 0x7f08007a
+			public const int textMDD5 = 2131230842;
+			
+			// aapt resource value: 0x7f08007b
+			public const int textMRealFeel = 2131230843;
+			
+			// aapt resource value: 0x7f08007c
+			public const int textMTime = 2131230844;
+			
+			// aapt resource value: 0x7f08007d
+			public const int textView = 2131230845;
+			
+			// aapt resource value: 0x7f08007e
+			public const int textView1 = 2131230846;
+			
+			// aapt resource value: 0x7f08007f
+			public const int textView10 = 2131230847;
+			
+			// aapt resource value: 0x7f080080
+			public const int textView11 = 2131230848;
+			
+			// aapt resource value: 0x7f080081
+			public const int textView12 = 2131230849;
+			
+			// aapt resource value: 0x7f080082
+			public const int textView13 = 2131230850;
+			
+			// aapt resource value: 0x7f080083
+			public const int textView14 = 2131230851;
+			
+			// aapt resource value: 0x7f080084
+			public const int textView3 = 2131230852;
+			
+			// aapt resource value: 0x7f080085
+			public const int textView4 = 2131230853;
+			
+			// aapt resource value: 0x7f080086
+			public const int textView5 = 2131230854;
+			
+			// aapt resource value: 0x7f080087
+			public const int textView6 = 2131230855;
+			
+			// aapt resource value: 0x7f080088
+			public const int textView7 = 2131230856;
+			
+			// aapt resource value: 0x7f080089
+			public const int textView8 = 2131230857;
+			
+			// aapt resource value: 0x7f08008a
+			public const int textView9 = 2131230858;
+			
+			// aapt resource value: 0x7f08008b
+			public const int textViewDayCloudIndex = 2131230859;
+			
+			// aapt resource value: 0x7f08008c
+			public const int textViewDayCloudTemperature = 2131230860;
+			
+			// aapt resource value: 0x7f08008d
+			public const int textViewDayUvIndex = 2131230861;
+			
+			// aapt resource value: 0x7f08008e
+			public const int textViewDayUvIndex1 = 2131230862;
+			
+			// aapt resource value: 0x7f08008f
+			public const int textViewDayUvIndex2 = 2131230863;
+			
+			// aapt resource value: 0x7f080090
+			public const int textViewDayUvIndex3 = 2131230864;
+			
+			// aapt resource value: 0x7f080091
+			public const int textViewDayUvTemperature = 2131230865;
+			
+			// aapt resource value: 0x7f080092
+			public const int textView_City = 2131230866;
+			
+			// aapt resource value: 0x7f080093
+			public const int thumbnail = 2131230867;
+			
+			// aapt resource value: 0x7f080094
+			public const int titleRp = 2131230868;
+			
+			// aapt resource value: 0x7f080095
+			public const int titleVI = 2131230869;
+			
+			// aapt resource value: 0x7f080096
+			public const int toolbar = 2131230870;
+			
+			// aapt resource value: 0x7f080097
+			public const int uv = 2131230871;
+			
+			// aapt resource value: 0x7f080098
+			public const int uv2 = 2131230872;
+			
+			// aapt resource value: 0x7f080099
+			public const int viewFragmentsTabsSlider = 2131230873;
+			
+			// aapt resource value: 0x7f08009a
+			public const int viewPager = 2131230874;
+			
+			// aapt resource value: 0x7f08009b
+			public const int viewpager = 2131230875;
+			
+			// aapt resource value: 0x7f08009c
+			public const int visibilityText = 2131230876;
+			
+			// aapt resource value: 0x7f08009d
+			public const int weatherF = 2131230877;
+			
+			// aapt resource value: 0x7f08009e
+			public const int weatherIconM = 2131230878;
+			
+			// aapt resource value: 0x7f08009f
+			public const int weatherIconM1 = 2131230879;
+			
+			// aapt resource value: 0x7f0800a0
+			public const int weatherIconM2 = 2131230880;
+			
+			// aapt resource value: 0x7f0800a1
+			public const int weatherIconM3 = 2131230881;
+			
+			// aapt resource value: 0x7f0800a2
+			public const int weatherIconM4 = 2131230882;
+			
+			// aapt resource value: 0x7f0800a3
+			public const int weatherIconM5 = 2131230883;
+			
+			// aapt resource value: 0x7f0800a4
+			public const int weatherSa = 2131230884;
+			
+			// aapt resource value: 0x7f0800a5
+			public const int weatherSu = 2131230885;
+			
+			// aapt resource value: 0x7f0800a6
+			public const int weatherTh = 2131230886;
+			
+			// aapt resource value: 0x7f0800a7
+			public const int weatherTu = 2131230887;
+			
+			// aapt resource value: 0x7f0800a8
+			public const int weatherW = 2131230888;
+			
+			// aapt resource value: 0x7f0800a9
+			public const int weatherWe = 2131230889;
+			
+			// aapt resource value: 0x7f0800aa
+			public const int windText = 2131230890;
+			
+			// aapt resource value: 0x7f0800ab
+			public const int wind_dir = 2131230891;
+			
+			static Id()
+			{
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Id()
+			{
+			}
+		}
+		
+		public partial class Layout
+		{
+			
+			// aapt resource value: 0x7f030000
+			public const int DialogSignUp = 2130903040;
+			
+			// aapt resource value: 0x7f030001
+			public const int HomeLayout = 2130903041;
+			
+			// aapt resource value: 0x7f030002
+			public const int MySettingsDialog = 2130903042;
+			
+			// aapt resource value: 0x7f030003
+			public const int NotificationDialog = 2130903043;
+			
+			// aapt resource value: 0x7f030004
+			public const int SingleDay = 2130903044;
+			
+			// aapt resource value: 0x7f030005
+			public const int TableForecast = 2130903045;
+			
+			// aapt resource value: 0x7f030006
+			public const int dailyDataDialog = 2130903046;
+			
+			// aapt resource value: 0x7f030007
+			public const int drawer = 2130903047;
+			
+			// aapt resource value: 0x7f030008
+			public const int fragment_sliding_tabs = 2130903048;
+			
+			// aapt resource value: 0x7f030009
+			public const int linear_Forecastday = 2130903049;
+			
+			// aapt resource value: 0x7f03000a
+			public const int liner_listrow_Forecastday = 2130903050;
+			
+			// aapt resource value: 0x7f03000b
+			public const int widget = 2130903051;
+			
+			// aapt resource value: 0x7f03000c
+			public const int widget1x4 = 2130903052;
+			
+			static Layout()
+			{
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Layout()
+			{
+			}
+		}
+		
+		public partial class String
+		{
+			
+			// aapt resource value: 0x7f0b0000
+			public const int About_message = 2131427328;
+			
+			// aapt resource value: 0x7f0b0001
+			public const int ApplicationName = 2131427329;
+			
+			// aapt resource value: 0x7f0b0002
+			public const int Chart_and_Forecasts = 2131427330;
+			
+			// aapt resource value: 0x7f0b0003
+			public const int Chart_and_Forecasts1 = 2131427331;
+			
+			// aapt resource value: 0x7f0b0004
+			public const int Chart_and_Forecasts2 = 2131427332;
+			
+			// aapt resource value: 0x7f0b0005
+			public const int Chart_and_Forecasts3 = 2131427333;
+			
+			// aapt resource value: 0x7f0b0006
+			public const int Feels = 2131427334;
+			
+			// aapt resource value: 0x7f0b0007
+			public const int Kilometers = 2131427335;
+			
+			// aapt resource value: 0x7f0b0008
+			public const int Km_h = 2131427336;
+			
+			// aapt resource value: 0x7f0b0009
+			public const int Miles = 2131427337;
+			
+			// aapt resource value: 0x7f0b000a
+			public const int Miles_h = 2131427338;
+			
+			// aapt resource value: 0x7f0b000b
+			public const int Notification_Extremely_High_Trimmer_Message = 2131427339;
+			
+			// aapt resource value: 0x7f0b000c
+			public const int Notification_High_Temp = 2131427340;
+			
+			// aapt resource value: 0x7f0b000d
+			public const int Notification_High_Temp_Message = 2131427341;
+			
+			// aapt resource value: 0x7f0b000e
+			public const int Notification_High_Trimmer_Message = 2131427342;
+			
+			// aapt resource value: 0x7f0b000f
+			public const int Notification_Last_Sonw_Day = 2131427343;
+			
+			// aapt resource value: 0x7f0b0010
+			public const int Notification_Low_Temp = 2131427344;
+			
+			// aapt resource value: 0x7f0b0011
+			public const int Notification_Low_Temp_Message = 2131427345;
+			
+			// aapt resource value: 0x7f0b0012
+			public const int Notification_Today = 2131427346;
+			
+			// aapt resource value: 0x7f0b0013
+			public const int Notification_Today_Title = 2131427347;
+			
+			// aapt resource value: 0x7f0b0014
+			public const int Notification_Trimmer_Time = 2131427348;
+			
+			// aapt resource value: 0x7f0b0015
+			public const int Notification_Wind_Speed_Message = 2131427349;
+			
+			// aapt resource value: 0x7f0b0016
+			public const int Notification_Windy_Time = 2131427350;
+			
+			// aapt resource value: 0x7f0b0017
+			public const int PayUserHelp = 2131427351;
+			
+			// aapt resource value: 0x7f0b0018
+			public const int PayUserHelpTitle = 2131427352;
+			
+			// aapt resource value: 0x7f0b0019
+			public const int Refreshed = 2131427353;
+			
+			// aapt resource value: 0x7f0b001a
+			public const int Refreshing = 2131427354;
+			
+			// aapt resource value: 0x7f0b001b
+			public const int Speed_Km = 2131427355;
+			
+			// aapt resource value: 0x7f0b001c
+			public const int abc_action_bar_up_description = 2131427356;
+			
+			// aapt resource value: 0x7f0b001d
+			public const int abc_action_mode_done = 2131427357;
+			
+			// aapt resource value: 0x7f0b001e
+			public const int addAPPId = 2131427358;
+			
+			// aapt resource value: 0x7f0b001f
+			public const int apixu_key = 2131427359;
+			
+			// aapt resource value: 0x7f0b0020
+			public const int buttoncancle = 2131427360;
+			
+			// aapt resource value: 0x7f0b0021
+			public const int buttonok = 2131427361;
+			
+			// aapt resource value: 0x7f0b0022
+			public const int distance_km = 2131427362;
+			
+			// aapt resource value: 0x7f0b0023
+			public const int distance_mile = 2131427363;
+			
+			// aapt resource value: 0x7f0b0024
+			public const int enter_location_name = 2131427364;
+			
+			// aapt resource value: 0x7f0b0025
+			public const int extreme = 2131427365;
+			
+			// aapt resource value: 0x7f0b0026
+			public const int feelslike = 2131427366;
+			
+			// aapt resource value: 0x7f0b0027
+			public const int fuelsLike = 2131427367;
+			
+			// aapt resource value: 0x7f0b0028
+			public const int high = 2131427368;
+			
+			// aapt resource value: 0x7f0b0029
+			public const int impotant = 2131427369;
+			
+			// aapt resource value: 0x7f0b002a
+			public const int is_gps_open = 2131427370;
+			
+			// aapt resource value: 0x7f0b002b
+			public const int is_internet_open = 2131427371;
+			
+			// aapt resource value: 0x7f0b002c
+			public const int kilometers_hour = 2131427372;
+			
+			// aapt resource value: 0x7f0b002d
+			public const int location_not_found = 2131427373;
+			
+			// aapt resource value: 0x7f0b002e
+			public const int low = 2131427374;
+			
+			// aapt resource value: 0x7f0b002f
+			public const int maxt = 2131427375;
+			
+			// aapt resource value: 0x7f0b0030
+			public const int medium = 2131427376;
+			
+			// aapt resource value: 0x7f0b0031
+			public const int miles_hour = 2131427377;
+			
+			// aapt resource value: 0x7f0b0032
+			public const int mint = 2131427378;
+			
+			// aapt resource value: 0x7f0b0033
+			public const int moderate = 2131427379;
+			
+			// aapt resource value: 0x7f0b0034
+			public const int no_gps = 2131427380;
+			
+			// aapt resource value: 0x7f0b0035
+			public const int no_internet = 2131427381;
+			
+			// aapt resource value: 0x7f0b0036
+			public const int openweathermap_key = 2131427382;
+			
+			// aapt resource value: 0x7f0b0037
+			public const int press_again = 2131427383;
+			
+			// aapt resource value: 0x7f0b0038
+			public const int search = 2131427384;
+			
+			// aapt resource value: 0x7f0b0039
+			public const int share_title = 2131427385;
+			
+			// aapt resource value: 0x7f0b003a
+			public const int share_with_friend = 2131427386;
+			
+			// aapt resource value: 0x7f0b003b
+			public const int sunriseTime = 2131427387;
+			
+			// aapt resource value: 0x7f0b003c
+			public const int sunsetTime = 2131427388;
+			
+			// aapt resource value: 0x7f0b003d
+			public const int today = 2131427389;
+			
+			// aapt resource value: 0x7f0b003e
+			public const int update_weather_data = 2131427390;
+			
+			// aapt resource value: 0x7f0b003f
+			public const int velocity_kph = 2131427391;
+			
+			// aapt resource value: 0x7f0b0040
+			public const int velocity_mile = 2131427392;
+			
+			// aapt resource value: 0x7f0b0041
+			public const int veryHigh = 2131427393;
+			
+			// aapt resource value: 0x7f0b0042
+			public const int very_high = 2131427394;
+			
+			// aapt resource value: 0x7f0b0043
+			public const int waqi_token = 2131427395;
+			
+			static String()
+			{
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private String()
+			{
+			}
+		}
+		
 		public partial class Style
 		{
+			
+			// aapt resource value: 0x7f0c0000
+			public const int AlertDialogCustom = 2131492864;
+			
+			// aapt resource value: 0x7f0c0001
+			public const int DialogAnimation = 2131492865;
 			
 			static Style()
 			{

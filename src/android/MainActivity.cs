@@ -31,7 +31,7 @@ using AlertDialog = Android.App.AlertDialog;
 
 namespace zeusWeather
 {
-    [Activity(Label = "@string/ApplicationName", Icon = "@drawable/xs", ScreenOrientation = ScreenOrientation.Portrait, LaunchMode = Android.Content.PM.LaunchMode.SingleTop)]
+    [Activity(Label = "@string/ApplicationName", MainLauncher = true, Icon = "@drawable/xs", ScreenOrientation = ScreenOrientation.Portrait, LaunchMode = Android.Content.PM.LaunchMode.SingleTop)]
     public class MainActivity : AppCompatActivity, ILocationListener
     {
         public WeatherModel GlobaleWeatherModel = new WeatherModel();

@@ -22,6 +22,9 @@ using Math = System.Math;
 using Object = Java.Lang.Object;
 using Uri = System.Uri;
 using zeusWeather.Openweathe;
+using zeusWeather.Adapters;
+using zeusWeather.Additional_Activity;
+using zeusWeather.Tabs;
 
 namespace zeusWeather
 {
@@ -116,6 +119,7 @@ namespace zeusWeather
 		{
 			_mSlidingTabScrollView = view.FindViewById<SlidingTabScrollView>(Resource.Id.sliding_tabs);
 			_mViewPager = view.FindViewById<ViewPager>(Resource.Id.viewpager);
+			_mViewPager.SetPageTransformer(true, new FadeTransformer());
 
 			if (GlobleItems.Any())
 			{

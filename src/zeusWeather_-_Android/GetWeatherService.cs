@@ -18,9 +18,9 @@ namespace zeusWeather
     {
         readonly string _latitude, _longitude;
         public FirebaseAnalytics FirebaseAnalytics;
-        readonly MainActivity _activity;
+        readonly Context _activity;
 
-        public GetWeatherService(string latitude, string longitude, MainActivity activity)
+        public GetWeatherService(string latitude, string longitude, Context activity)
         {
             _latitude = latitude;
             _longitude = longitude;

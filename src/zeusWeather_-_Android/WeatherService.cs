@@ -537,7 +537,7 @@ namespace zeusWeather
                 if ((activeConnection != null) && activeConnection.IsConnected)
                     if (latitude != "null" && longitude != "null")
                     {
-                        new GetWeatherService(latitude, longitude, ((MainActivity)Application.Context)).Execute("");
+                        new GetWeatherService(latitude, longitude, Application.Context).Execute("");
                         _widgetUpdate = 0;
                     }
             }
@@ -648,7 +648,7 @@ namespace zeusWeather
 
             if (latitude != "null" && longitude != "null")
             {
-                new GetWeatherService(latitude, longitude, ((MainActivity)Application.Context)).Execute("");
+                new GetWeatherService(latitude, longitude, Application.Context).Execute("");
             }
 
             System.Threading.Thread.Sleep(NotificationId);

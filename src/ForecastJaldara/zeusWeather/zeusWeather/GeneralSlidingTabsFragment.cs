@@ -19,6 +19,8 @@ using APIXULib;
 using Microcharts;
 using Microcharts.Droid;
 using SkiaSharp;
+using zeusWeather.Additional_Activity;
+using zeusWeather.Tabs;
 using Entry = Microcharts.Entry;
 
 namespace zeusWeather

@@ -793,6 +793,30 @@ namespace zeusWeather {
 			
 			public const int switch_thumb_material_light = 2131361954;
 			
+			public const int UvDark_Important = 2131361955;
+			
+			public const int UvDark_Moderate = 2131361956;
+			
+			public const int UvDark_Veryhigh = 2131361957;
+			
+			public const int UvDark_exteme = 2131361958;
+			
+			public const int UvLight_Moderate = 2131361959;
+			
+			public const int UvLight_ModerateL = 2131361960;
+			
+			public const int UvLight_Owal = 2131361961;
+			
+			public const int UvLight_Veryhigh = 2131361962;
+			
+			public const int UvLight_highL = 2131361963;
+			
+			public const int Uvexteme = 2131361964;
+			
+			public const int Uvhigh = 2131361965;
+			
+			public const int grayTrans = 2131361966;
+			
 			static Color() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 			}
