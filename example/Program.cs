@@ -2,7 +2,7 @@
 // app process on a device, launches the app's MainLauncher activity as the home screen does, performs
 // the user's steps given on the command line, and prints what the phone shows.
 //
-// usage: example.exe [LAT LON] [--sdk=N] [--offline] [step ...]
+// usage: example.exe [LAT LON] [--sdk=N] [--offline] [--widget] [step ...]
 using System;
 using System.Globalization;
 using System.IO;
@@ -21,7 +21,7 @@ internal static class Program
                           && double.TryParse(args[1], NumberStyles.Float, CultureInfo.InvariantCulture, out lon);
         var rest = args.Skip(hasLocation ? 2 : 0).ToList();
 
-        using (var server = new StubWeatherServer(0))
+        server = new StubWeatherServer(0);
         using (var phone = new Phone(typeof(zeusWeather.MainActivity).Assembly, Path.Combine(Path.GetTempPath(), "zeusWeather-example-" + Guid.NewGuid().ToString("N"))))
         {
             phone.Prefs.Edit().PutString("apixu_base_address", server.BaseAddress)
@@ -34,8 +34,9 @@ internal static class Program
             foreach (var option in rest.Where(a => a.StartsWith("--")))
             {
                 if (option.StartsWith("--sdk=")) phone.SdkInt = (BuildVersionCodes)int.Parse(option.Substring(6));
-                if (option == "--offline") phone.NetworkConnected = false;
+                if (option == "--offline") Network(phone, false);
             }
+            if (rest.Contains("--widget")) Console.WriteLine("> widget #" + phone.PlaceWidget(typeof(zeusWeather.AppWidget)));
 
             Console.WriteLine("> launch");
             phone.Launch();
@@ -46,12 +47,23 @@ internal static class Program
             }
             phone.Wait(0.5);
             Console.Write(phone.Describe());
+            server.Dispose();
             return phone.Crashes.Count == 0 ? 0 : 1;
         }
     }
 
+    private static StubWeatherServer server;
+
+    // The device goes off line: its network is gone and the weather services can't be reached.
+    private static void Network(Phone phone, bool on)
+    {
+        phone.NetworkConnected = on;
+        server.Dispose();
+        if (on) server = new StubWeatherServer(server.Port);
+    }
+
     // Steps: tap:ID drawer:ID page:PAGER_ID:N pull:ID seek:ID:N type:ID:TEXT row:LIST_ID:N ok time:H:M back
-    //        fix:LAT,LON[,ACCURACY] network:on|off launch wait:SECONDS widget notification:N tapwidget:N show
+    //        fix:LAT,LON[,ACCURACY] network:on|off location:on|off launch wait:SECONDS widget notification:N tapwidget:N show
     private static void Perform(Phone phone, string step)
     {
         var parts = step.Split(new[] { ':' }, 3);
@@ -74,7 +86,8 @@ internal static class Program
             case "notification": phone.TapNotification(int.Parse(arg)); break;
             case "tapwidget": phone.TapWidget(int.Parse(arg)); break;
             case "show": Console.Write(phone.Describe()); break;
-            case "network": phone.NetworkConnected = arg == "on"; break;
+            case "network": Network(phone, arg == "on"); break;
+            case "location": foreach (var p in phone.ProvidersEnabled.Keys.ToList()) phone.ProvidersEnabled[p] = arg == "on"; break;
             case "fix":
                 var c = arg.Split(',').Select(x => double.Parse(x, CultureInfo.InvariantCulture)).ToArray();
                 phone.DeliverLocation(new Location(LocationManager.GpsProvider) { Latitude = c[0], Longitude = c[1], Accuracy = c.Length > 2 ? (float)c[2] : 20 });
