@@ -44,6 +44,7 @@ internal static class Program
             {
                 Console.WriteLine("> " + step);
                 Perform(phone, step);
+                phone.Wait(0.3); // work the app started off the UI thread lands
             }
             phone.Wait(0.5);
             Console.Write(phone.Describe());

@@ -64,6 +64,8 @@ namespace Android.StandIn
         public readonly Dictionary<Type, Service> Services = new Dictionary<Type, Service>();
         public readonly List<ILocationListener> LocationListeners = new List<ILocationListener>();
         public bool ProcessEnded;
+        /// <summary>Another app's screen that the app started and that covers it, if any.</summary>
+        public Intent OtherAppScreen;
 
         /// <summary>A fresh app process on a device whose data folder is dataDir (shared preferences persist there).</summary>
         public Phone(Assembly app, string dataDir)
@@ -179,14 +181,23 @@ namespace Android.StandIn
             if (intent == null) throw new ArgumentNullException(nameof(intent), "no activity to start");
             lock (_lock) StartedIntents.Add(intent);
             var type = intent.ComponentType;
-            if (type == null || !typeof(Activity).IsAssignableFrom(type)) return; // another app's screen (settings)
             RunOnUi(() =>
             {
+                if (type == null || !typeof(Activity).IsAssignableFrom(type))
+                {
+                    // another app's screen (settings) comes over the app until the user presses back
+                    Top?.PerformPause();
+                    OtherAppScreen = intent;
+                    return;
+                }
+                var covered = OtherAppScreen != null;
+                OtherAppScreen = null;
                 if (intent.ClearTask) foreach (var a in Activities.ToList()) a.Finish();
                 var top = Top;
                 if (top != null && top.GetType() == type && IsSingleTop(type))
                 {
                     top.Intent = intent;
+                    if (covered) top.PerformResume();
                     return;
                 }
                 top?.PerformPause();

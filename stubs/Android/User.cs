@@ -40,7 +40,11 @@ namespace Android.StandIn
         public void TapRow(string idName, int row) => Do(() => Find<ListView>(idName).PerformItemClick(row));
         public void PressDialogButton() => Do(() => Dialogs.OfType<AlertDialog>().Last().PressButton());
         public void SetTimePicker(int hour, int minute) => Do(() => Dialogs.OfType<TimePickerDialog>().Last().SetTime(hour, minute));
-        public void PressBack() => Do(() => Top?.OnBackPressed());
+        public void PressBack() => Do(() =>
+        {
+            if (OtherAppScreen == null) Top?.OnBackPressed();
+            else { OtherAppScreen = null; Top?.PerformResume(); }
+        });
         public void TapNotification(int id) => Do(() => Notifications[id].ContentIntent.Send());
         public void TapWidget(int widgetId) => Do(() => Widgets[widgetId].Clicks.Values.First().Send());
 
@@ -51,6 +55,7 @@ namespace Android.StandIn
         {
             var s = new StringBuilder();
             if (ProcessEnded) s.AppendLine("(the app's process has ended)");
+            if (OtherAppScreen != null) s.AppendLine("== another app's screen: " + OtherAppScreen);
             if (Top != null)
             {
                 s.AppendLine("== screen: " + Top.GetType().Name);
