@@ -25,7 +25,7 @@ namespace zeusWeather.Tests
         protected IEnumerable<string> Texts(string idName) => Phone.OnScreen().OfType<TextView>().Where(v => v.Id == Phone.Res.Id("id/" + idName)).Select(v => v.Text);
         protected string[] Labels(string chart) => Phone.Find<ChartView>(chart).Chart.Entries.Select(e => e.Label).ToArray();
         protected static string Day(DateTime d, string format = "dddd") => d.ToString(format, CultureInfo.CurrentCulture);
-        protected static string Ftemp(double c, string unit = "°") => Convert.ToInt32(c) + unit;
+        protected static string Temp(double c, string unit = "°") => Convert.ToInt32(c) + unit;
 
         /// <summary>London's forecast as the app's WeatherDataService builds it, its dates moved by the given days.</summary>
         protected string Forecast(int days = 0) => Regex.Replace(
@@ -62,9 +62,9 @@ namespace zeusWeather.Tests
             LaunchInLondon();
             Phone.MovePager("viewpager", 2);
             var day = Cached.forecast.forecastday[2].day;
-            Assert.Equal(Ftemp(day.avgtemp_c), Phone.Text("forecastday10"));
-            Assert.Equal(S(Resource.String.maxt) + Ftemp(day.maxtemp_c), Phone.Text("maxtemp_c"));
-            Assert.Equal(S(Resource.String.mint) + Ftemp(day.mintemp_c), Phone.Text("mintemp_c"));
+            Assert.Equal(Temp(day.avgtemp_c), Phone.Text("forecastday10"));
+            Assert.Equal(S(Resource.String.maxt) + Temp(day.maxtemp_c), Phone.Text("maxtemp_c"));
+            Assert.Equal(S(Resource.String.mint) + Temp(day.mintemp_c), Phone.Text("mintemp_c"));
             Assert.Equal(new[] { "00:00", "02:00", "04:00" }, Texts("listTime").Take(3));
         }
 
@@ -76,7 +76,7 @@ namespace zeusWeather.Tests
             var days = Cached.forecast.forecastday;
             Assert.Equal("United Kingdom, City of London, Greater London, London", Phone.Text("SignUpBut"));
             Assert.Equal(Day(DateTime.Today.AddDays(1), "ddd"), Phone.Text("textView1"));
-            Assert.Equal(Ftemp(days[1].day.mintemp_c) + " / " + Ftemp(days[1].day.maxtemp_c), Phone.Text("textView"));
+            Assert.Equal(Temp(days[1].day.mintemp_c) + " / " + Temp(days[1].day.maxtemp_c), Phone.Text("textView"));
             Assert.Equal("day" + System.IO.Path.GetFileNameWithoutExtension(days[1].day.condition.icon), Phone.Res.ShortName(Phone.Find<ImageView>("weatherW").ImageResource));
             Assert.Equal(days.Select(d => Day(DateTime.Parse(d.date))), Labels("chartView3"));
         }
@@ -128,12 +128,12 @@ namespace zeusWeather.Tests
             LaunchInLondon();
             var days = Cached.forecast.forecastday;
             Phone.MovePager("viewPager", 1);
-            Assert.Equal(Ftemp(days[1].day.mintemp_f, "℉") + " / " + Ftemp(days[1].day.maxtemp_f, "℉"), Phone.Text("textView"));
+            Assert.Equal(Temp(days[1].day.mintemp_f, "℉") + " / " + Temp(days[1].day.maxtemp_f, "℉"), Phone.Text("textView"));
             Assert.EndsWith(S(Resource.String.Miles_h), Phone.Text("ChartTitleWindSpeed"));
             Assert.Equal(Convert.ToInt32(days[0].day.maxwind_mph) + S(Resource.String.Miles_h), Phone.Find<ChartView>("chartView4").Chart.Entries.First().ValueLabel);
             Phone.MovePager("viewPager", 0);
             Phone.MovePager("viewpager", 2);
-            Assert.Equal(S(Resource.String.maxt) + Ftemp(days[2].day.maxtemp_f, "℉"), Phone.Text("maxtemp_c"));
+            Assert.Equal(S(Resource.String.maxt) + Temp(days[2].day.maxtemp_f, "℉"), Phone.Text("maxtemp_c"));
             Assert.Equal(Convert.ToInt32(days[2].day.maxwind_mph) + S(Resource.String.Miles), Phone.Text("maxwind_kph"));
             Assert.Equal("12 AM", Phone.Text("listTime"));
             Assert.Equal("12 AM", Labels("chart_view_temp")[0]);
@@ -146,13 +146,12 @@ namespace zeusWeather.Tests
             LaunchInLondon();
             var a = (SlidingTabsFragment.SamplePagerAdapter)Phone.Find<ViewPager>("viewpager").Adapter;
             int[] uv = { -1, 0, 3, 4, 6, 7, 8, 9, 11, 12 };
-            string R(int id) => S(id);
-            Assert.Equal(new[] { "", R(Resource.String.impotant), R(Resource.String.impotant), R(Resource.String.moderate), R(Resource.String.moderate),
-                R(Resource.String.high), R(Resource.String.high), R(Resource.String.veryHigh), R(Resource.String.veryHigh), R(Resource.String.extreme) }, uv.Select(a.UV_Level));
-            Assert.Equal(new[] { "#000000", R(Resource.Color.UvLight_Owal), R(Resource.Color.UvLight_Owal), R(Resource.Color.UvLight_ModerateL), R(Resource.Color.UvLight_ModerateL),
-                R(Resource.Color.UvLight_highL), R(Resource.Color.UvLight_highL), R(Resource.Color.UvLight_Veryhigh), R(Resource.Color.UvLight_Veryhigh), R(Resource.Color.Uvexteme) }, uv.Select(a.ColorUvlight));
-            Assert.Equal(new[] { "#006CA9", R(Resource.Color.UvDark_Important), R(Resource.Color.UvDark_Important), R(Resource.Color.UvDark_Moderate), R(Resource.Color.UvDark_Moderate),
-                R(Resource.Color.Uvhigh), R(Resource.Color.Uvhigh), R(Resource.Color.UvDark_Veryhigh), R(Resource.Color.UvDark_Veryhigh), R(Resource.Color.UvDark_exteme) },
+            Assert.Equal(new[] { "", S(Resource.String.impotant), S(Resource.String.impotant), S(Resource.String.moderate), S(Resource.String.moderate),
+                S(Resource.String.high), S(Resource.String.high), S(Resource.String.veryHigh), S(Resource.String.veryHigh), S(Resource.String.extreme) }, uv.Select(a.UV_Level));
+            Assert.Equal(new[] { "#000000", S(Resource.Color.UvLight_Owal), S(Resource.Color.UvLight_Owal), S(Resource.Color.UvLight_ModerateL), S(Resource.Color.UvLight_ModerateL),
+                S(Resource.Color.UvLight_highL), S(Resource.Color.UvLight_highL), S(Resource.Color.UvLight_Veryhigh), S(Resource.Color.UvLight_Veryhigh), S(Resource.Color.Uvexteme) }, uv.Select(a.ColorUvlight));
+            Assert.Equal(new[] { "#006CA9", S(Resource.Color.UvDark_Important), S(Resource.Color.UvDark_Important), S(Resource.Color.UvDark_Moderate), S(Resource.Color.UvDark_Moderate),
+                S(Resource.Color.Uvhigh), S(Resource.Color.Uvhigh), S(Resource.Color.UvDark_Veryhigh), S(Resource.Color.UvDark_Veryhigh), S(Resource.Color.UvDark_exteme) },
                 new[] { -1, 0, 20, 21, 30, 31, 50, 51, 80, 81 }.Select(a.ColorWind));
             Assert.Equal(new[] { "#5a5a8b", "#d3d3ff", "#d3d3ff", "#65D5DD", "#65D5DD", "#FFBF86", "#FFBF86", "#E52B50", "#E52B50", "#FF0000" },
                 new[] { 0, 1, 10, 11, 20, 21, 30, 31, 40, 41 }.Select(a.ColorTemperature));

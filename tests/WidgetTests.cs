@@ -88,8 +88,6 @@ namespace zeusWeather.Tests
             At(London, LondonLon);
             var id = Phone.PlaceWidget(typeof(AppWidget)); // placing updates the widget: it counts as a tap
             Phone.Wait(1.2);
-            // StartApp stores the tap time to the second, so a double tap across a second's turn may miss: tap early in one
-            while (DateTime.Now.Millisecond > 500) Thread.Sleep(10);
             Phone.TapWidget(id);
             Assert.Null(Phone.Top);
             Phone.TapWidget(id);

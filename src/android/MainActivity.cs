@@ -409,7 +409,7 @@ namespace zeusWeather
                 var list = manager.GetRunningServices(int.MaxValue).Select(service => service.Service.ClassName).ToList();
                 foreach (var item in list)
                 {
-                    if (item.Substring(item.LastIndexOf('.') + 1) == "weatherService")
+                    if (item.Substring(item.LastIndexOf('.') + 1) == "WeatherService")
                         return true;
                 }
             }

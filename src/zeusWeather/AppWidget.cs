@@ -138,7 +138,7 @@ namespace zeusWeather
             var span = useDateTime - clickTime;
             int diffTime = (int)span.TotalMilliseconds;
 
-            prefs.Edit().PutString("click_timeS", useDateTime.ToString(CultureInfo.InvariantCulture)).Commit();
+            prefs.Edit().PutString("click_timeS", useDateTime.ToString("o", CultureInfo.InvariantCulture)).Commit();
 
             if (diffTime < 1000)
             {

@@ -151,6 +151,8 @@ namespace Android.StandIn
 
         private void Run(Action action)
         {
+            // the UI thread's work always runs under its loop's context, even when a test framework swapped it
+            if (IsUiThread && SynchronizationContext.Current != _sync) SynchronizationContext.SetSynchronizationContext(_sync);
             try { action(); }
             catch (Exception e) { Crash(e); }
         }
@@ -222,6 +224,7 @@ namespace Android.StandIn
         internal void ExitProcess(int status)
         {
             ProcessEnded = true;
+            Services.Clear(); // the process's services end with it
             foreach (var a in Activities.ToList()) a.Finish();
         }
 

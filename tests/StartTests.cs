@@ -1,0 +1,88 @@
+using System;
+using System.Linq;
+using Android.Content;
+using Xunit;
+
+namespace zeusWeather.Tests
+{
+    public class StartTests : ScreenTest
+    {
+        private void LaunchWith(string extra) =>
+            Phone.Launch(new Intent(Phone.Application, typeof(MainActivity)).PutExtra("weatherMainActivity", extra));
+
+        private void LocationOff()
+        {
+            foreach (var p in Phone.ProvidersEnabled.Keys.ToList()) Phone.ProvidersEnabled[p] = false;
+        }
+
+        [Fact]
+        public void OfflineStartShowsTheCachedForecastAndTheNoInternetDialog()
+        {
+            Phone.Prefs.Edit().PutString("weather_Temp", Forecast()).Commit();
+            PointAt(UnusedAddress());
+            Phone.NetworkConnected = false;
+            LaunchInLondon();
+            Assert.Equal("United Kingdom, City of London, Greater London, London", Phone.Text("city"));
+            Assert.Equal((S(Resource.String.no_internet), S(Resource.String.is_internet_open)), (Phone.AlertShown.Title, Phone.AlertShown.Message));
+        }
+
+        [Fact]
+        public void StartWithLocationOffAndNoSavedPlaceAsksForLocation()
+        {
+            LocationOff();
+            Phone.Launch();
+            Assert.Equal(new[] { S(Resource.String.is_gps_open) }, Phone.Snackbars);
+            Assert.Equal(S(Resource.String.no_gps), Phone.AlertShown.Title);
+            Assert.Throws<InvalidOperationException>(() => Phone.Text("city"));
+        }
+
+        [Fact]
+        public void StartWithLocationOffShowsTheSavedPlace()
+        {
+            Phone.Prefs.Edit().PutString("last_location_Latitude", "48.87").PutString("last_location_Longitude", "2.33").Commit();
+            LocationOff();
+            Phone.Launch();
+            Assert.Equal("France, Ile-de-France, Paris", Phone.Text("city"));
+            Assert.Empty(Phone.Dialogs);
+        }
+
+        [Fact]
+        public void UnreachableServerShowsNoForecastAndKeepsRunning()
+        {
+            PointAt(UnusedAddress());
+            LaunchInLondon();
+            Assert.Equal(1, Fetches);
+            Assert.Throws<InvalidOperationException>(() => Phone.Text("city"));
+            Assert.Null(Phone.Prefs.GetString("weather_Temp", null));
+            Assert.False(Phone.ProcessEnded);
+        }
+
+        // A forecast handed in starts at today's day (GetIndexDay) and is shown without a fetch.
+        [Fact]
+        public void HandedForecastIsShownFromTodayWithoutFetching()
+        {
+            LaunchWith(Forecast(-1));
+            Assert.Equal(0, Fetches);
+            Phone.MovePager("viewPager", 1);
+            var labels = Labels("chartView3");
+            Assert.Equal(9, labels.Length);
+            Assert.Equal(Day(DateTime.Today), labels[0]);
+        }
+
+        [Fact]
+        public void HandedForecastWithNoDayTodayShowsNoPage()
+        {
+            LaunchWith(Forecast(-20));
+            Assert.Throws<InvalidOperationException>(() => Phone.Text("city"));
+            Assert.Empty(Phone.Dialogs);
+        }
+
+        [Fact]
+        public void HandedNoWeatherDataShowsTheNoInternetDialog()
+        {
+            LaunchWith("No_Weather_Data");
+            Assert.Equal(S(Resource.String.no_internet), Phone.AlertShown.Title);
+            Assert.Equal(0, Fetches);
+        }
+    }
+}
