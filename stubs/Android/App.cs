@@ -56,7 +56,7 @@ namespace Android.App
         public Intent Intent { get; set; }
         public Window Window { get; } = new Window();
         public LayoutInflater LayoutInflater => LayoutInflater.From(this);
-        public bool IsFinishing { get; private set; }
+        private bool _finishing;
         /// <summary>The activity's view tree, as SetContentView made it.</summary>
         public FrameLayout Content { get; private set; }
 
@@ -101,8 +101,8 @@ namespace Android.App
 
         public void Finish()
         {
-            if (IsFinishing) return;
-            IsFinishing = true;
+            if (_finishing) return;
+            _finishing = true;
             OnPause();
             OnDestroy();
             Phone.Finished(this);
@@ -156,7 +156,6 @@ namespace Android.App
         public Context Context { get; }
         public Window Window { get; } = new Window();
         public View ContentView { get; private set; }
-        public bool IsShowing { get; private set; }
 
         public Dialog(Context context) { Context = context; }
 
@@ -164,13 +163,11 @@ namespace Android.App
 
         public void Show()
         {
-            IsShowing = true;
             Context.Phone.RunOnUi(() => { if (!Context.Phone.Dialogs.Contains(this)) Context.Phone.Dialogs.Add(this); });
         }
 
         public void Dismiss()
         {
-            IsShowing = false;
             Context.Phone.RunOnUi(() => Context.Phone.Dialogs.Remove(this));
         }
     }

@@ -19,13 +19,11 @@ namespace Android.Content
         public string PackageName => Phone.PackageName;
         public PM.PackageManager PackageManager => new PM.PackageManager(Phone);
         public Res.Resources Resources => new Res.Resources(Phone);
-        public Context ApplicationContext => Phone.Application;
 
         public string GetString(int resId) => Resources.GetString(resId);
         public Graphics.Drawables.Drawable GetDrawable(int id) => new Graphics.Drawables.Drawable(Phone.Res.ShortName(id));
         public virtual void StartActivity(Intent intent) => Phone.StartActivity(intent);
         public ComponentName StartService(Intent service) => Phone.StartService(service);
-        public void SendBroadcast(Intent intent) => Phone.SendBroadcast(intent);
 
         public virtual Java.Lang.Object GetSystemService(string name)
         {
@@ -51,7 +49,6 @@ namespace Android.Content
         string GetString(string key, string defValue);
         bool GetBoolean(string key, bool defValue);
         int GetInt(string key, int defValue);
-        bool Contains(string key);
         ISharedPreferencesEditor Edit();
     }
 
@@ -61,7 +58,6 @@ namespace Android.Content
         ISharedPreferencesEditor PutBoolean(string key, bool value);
         ISharedPreferencesEditor PutInt(string key, int value);
         bool Commit();
-        void Apply();
     }
 
     public class Intent : Java.Lang.Object

@@ -96,7 +96,6 @@ namespace Android.StandIn
         public string GetString(string key, string defValue) => Get(key, defValue);
         public bool GetBoolean(string key, bool defValue) => Get(key, defValue);
         public int GetInt(string key, int defValue) => Get(key, defValue);
-        public bool Contains(string key) { lock (_values) return _values.ContainsKey(key); }
         public ISharedPreferencesEditor Edit() => new Editor(this);
 
         private class Editor : Java.Lang.Object, ISharedPreferencesEditor
@@ -107,7 +106,6 @@ namespace Android.StandIn
             public ISharedPreferencesEditor PutString(string key, string value) { _changes[key] = value; return this; }
             public ISharedPreferencesEditor PutBoolean(string key, bool value) { _changes[key] = value; return this; }
             public ISharedPreferencesEditor PutInt(string key, int value) { _changes[key] = value; return this; }
-            public void Apply() => Commit();
 
             public bool Commit()
             {

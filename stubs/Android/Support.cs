@@ -233,10 +233,8 @@ namespace Android.Support.V4.Widget
     public class DrawerLayout : ViewGroup
     {
         public DrawerLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public bool IsOpen { get; private set; }
         public void SetDrawerListener(Java.Lang.Object listener) { }
-        public void OpenDrawer(int gravity) => IsOpen = true;
-        public void CloseDrawer(int gravity) => IsOpen = false;
+        public void CloseDrawer(int gravity) { }
     }
 
     public class SwipeRefreshLayout : ViewGroup

@@ -12,7 +12,7 @@ namespace Android.Views
     public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
 
     [Flags]
-    public enum GravityFlags { Center = 17, Left = 3, Right = 5, Start = 8388611 }
+    public enum GravityFlags { Center = 17, Left = 3, Right = 5 }
 
     [Flags]
     public enum WindowManagerFlags { Fullscreen = 1024 }

@@ -1,16 +1,8 @@
 namespace APIXULib
 {
+    // Forecast length asked of APIXU, in days.
     public enum Days
     {
-        One = 1,
-        Two = 2,
-        Three = 3,
-        Four = 4,
-        Five = 5,
-        Six = 6,
-        Seven = 7,
-        Eight = 8,
-        Nine = 9,
         Ten = 10
     }
 }

@@ -19,9 +19,6 @@ namespace APIXULib
         public string name { get; set; }
         public string region { get; set; }
         public string country { get; set; }
-        public double lat { get; set; }
-        public double lon { get; set; }
-        public string localtime { get; set; }
     }
 
     public class Current
