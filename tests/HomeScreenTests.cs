@@ -114,7 +114,6 @@ namespace zeusWeather.Tests
         public void NewLocationFixRefetchesOnlyMoreThanAKilometreAway(double north, float accuracy, bool fetches, bool stillListening)
         {
             LaunchInLondon();
-            for (var i = 0; i < 100 && Phone.LocationListeners.Count == 0; i++) Phone.Wait(0.02); // registered from a Task in OnResume
             var before = Fetches;
             Phone.DeliverLocation(new Location(LocationManager.GpsProvider) { Latitude = London + north, Longitude = LondonLon, Accuracy = accuracy });
             Assert.Equal(before + (fetches ? 1 : 0), Fetches);

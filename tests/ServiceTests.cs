@@ -103,15 +103,23 @@ namespace zeusWeather.Tests
             Assert.Equal(high.Text, Phone.AlertShown.Message);
         }
 
-        [Fact]
-        public void DailyNotificationAtTheChosenTimeFetchesInTheBackgroundAndSummarisesToday()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void DailyNotificationAtTheChosenTimeFetchesInTheBackgroundAndSummarisesToday(bool enabled)
         {
             // the next minute at least 10 s away, so the service is up before it comes
-            Phone.Prefs.Edit().PutString("notification_Time", DateTime.Now.AddSeconds(70).ToString("H:m", Inv)).Commit();
+            var at = DateTime.Now.AddSeconds(70);
+            Phone.Prefs.Edit().PutString("notification_Time", at.ToString("H:m", Inv)).PutBoolean("notification_Time_State", enabled).Commit();
             LaunchWithService();
             Phone.Prefs.Edit().PutString("weather_Temp", "null").Commit(); // the background fetch stores it anew
-            var end = DateTime.Now.AddSeconds(95);
+            var end = at.AddSeconds(30 - at.Second); // the service posts it 9 s after the time
             while (!Phone.Notifications.ContainsKey(Daily) && DateTime.Now < end) Phone.Wait(1);
+            if (!enabled)
+            {
+                Assert.False(Phone.Notifications.ContainsKey(Daily));
+                return;
+            }
 
             var today = Cached().forecast.forecastday[0];
             Assert.Equal("Weather for " + DateTime.Today.ToString("dddd, dd", Inv), Phone.Notifications[Daily].Title);

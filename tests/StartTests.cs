@@ -24,6 +24,9 @@ namespace zeusWeather.Tests
             LaunchInLondon();
             Assert.Equal("United Kingdom, City of London, Greater London, London", Phone.Text("city"));
             Assert.Equal((S(Resource.String.no_internet), S(Resource.String.is_internet_open)), (Phone.AlertShown.Title, Phone.AlertShown.Message));
+            Assert.Equal((S(Resource.String.buttonok), S(Resource.String.buttoncancle)), (Phone.AlertShown.ButtonText, Phone.AlertShown.NegativeButtonText));
+            Phone.PressDialogButton();
+            Assert.Equal(Android.Provider.Settings.ActionWifiSettings, Phone.OtherAppScreen.Action);
         }
 
         [Fact]

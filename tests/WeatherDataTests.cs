@@ -77,9 +77,9 @@ namespace zeusWeather.Tests
             {
                 var at = apixu.FindIndex(h => (string)h["time"] == ((string)entry["dt_txt"]).Substring(0, 16));
                 var three = Enumerable.Range(at, 3).Select(i => (double)apixu[i]["precip_mm"]).ToList();
-                var share = System.Math.Abs((double)entry["rain"]["3h"] - three.Sum()) / 3;
+                var share = ((double)entry["rain"]["3h"] - three.Sum()) / 3; // OpenWeatherMap measures less: each hour comes down
                 for (var i = 0; i < 3; i++)
-                    Assert.InRange(merged[at + i].precip_mm, three[i] + share - 0.006, three[i] + share + 0.006);
+                    Assert.InRange(merged[at + i].precip_mm, System.Math.Max(0, three[i] + share) - 0.006, System.Math.Max(0, three[i] + share) + 0.006);
             }
         }
 
@@ -100,8 +100,15 @@ namespace zeusWeather.Tests
         }
 
         [Fact]
-        public void WithTheServerUnreachableItStillReturns()
+        public void WithoutAForecastItStillReturns()
         {
+            var apixu = Answering("null"); // no forecast, while OpenWeatherMap answers
+            try
+            {
+                Phone.Prefs.Edit().PutString("apixu_base_address", apixu.Prefixes.Single()).Commit();
+                Assert.Equal("null", Fetch());
+            }
+            finally { apixu.Close(); }
             Server.Dispose();
             Assert.Equal("null", Fetch());
         }

@@ -350,7 +350,7 @@ namespace zeusWeather
                     StartActivity(intent);
                 }
                 );
-                alertInternet.SetButton(Resources.GetString(Resource.String.buttoncancle), (c, ev) =>
+                alertInternet.SetButton2(Resources.GetString(Resource.String.buttoncancle), (c, ev) =>
                 {
                 }
                 );
@@ -428,13 +428,13 @@ namespace zeusWeather
                     break;
                 case Resource.Id.nav_menu_Notification:
                     var fm2 = SupportFragmentManager.BeginTransaction();
-                    var dialog2 = new NotificationDialog(this);
+                    var dialog2 = new NotificationDialog();
                     dialog2.Show(fm2, "dialog fragment");
                     break;
 
                 case Resource.Id.nav_menu_Setting:
                     var fm3 = SupportFragmentManager.BeginTransaction();
-                    var dialog3 = new SettingsDialog(this);
+                    var dialog3 = new SettingsDialog();
                     dialog3.Show(fm3, "dialog fragment");
                     break;
 
@@ -597,7 +597,8 @@ namespace zeusWeather
 
             try
             {
-                Task.Run(() =>
+                StartAfterBack();//update_weather_data
+                RunOnUiThread(() =>
                 {
                     LocationManager = (LocationManager)GetSystemService(Context.LocationService);
                     _provider = LocationManager.GetBestProvider(new Criteria() { Accuracy = Accuracy.Fine }, false);
@@ -606,7 +607,6 @@ namespace zeusWeather
                         LocationManager.RequestLocationUpdates(_provider, 0, 0, this);
                     }
                 });
-                StartAfterBack();//update_weather_data
             }
             catch
             {

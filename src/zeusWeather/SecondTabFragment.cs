@@ -23,13 +23,12 @@ namespace zeusWeather
 {
     internal class NotificationDialog : Android.Support.V4.App.DialogFragment, TimePickerDialog.IOnTimeSetListener
     {
-        private readonly MainActivity _mContextActivity;
+        private MainActivity _mContextActivity => (MainActivity)Activity;
         private ISharedPreferences _prefs;
         private View _view;
 
-        public NotificationDialog(MainActivity activity)
+        public NotificationDialog()
         {
-            _mContextActivity = activity;
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
@@ -243,12 +242,11 @@ namespace zeusWeather
 
     internal class SettingsDialog : Android.Support.V4.App.DialogFragment
     {
-        private readonly MainActivity _mContextActivity;
+        private MainActivity _mContextActivity => (MainActivity)Activity;
         private ISharedPreferences _prefs;
 
-        public SettingsDialog(MainActivity activity)
+        public SettingsDialog()
         {
-            _mContextActivity = activity;
         }
 
         private View _view;

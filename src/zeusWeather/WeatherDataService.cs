@@ -55,17 +55,17 @@ namespace zeusWeather
                 weatherTask.Result.AirQuality = weatherOpenServiceAirQuality.Result;
             }
 
-            if (weatherOpenService1.Result != null && weatherOpenService1.Result.cod != 500)
+            if (weatherTask.Result != null && weatherOpenService1.Result != null && weatherOpenService1.Result.cod != 500)
             {
                 MappingCurrentWeatherResult(weatherOpenService1.Result, weatherTask.Result);
             }
             
-            if (weatherOpenServiceUvlist.Result != null && weatherOpenServiceUvlist.Result.Count > 0 && weatherOpenServiceUv.Result != null)
+            if (weatherTask.Result != null && weatherOpenServiceUvlist.Result != null && weatherOpenServiceUvlist.Result.Count > 0 && weatherOpenServiceUv.Result != null)
             {
                 MappingUvWeatherForcastResult(weatherOpenServiceUvlist.Result, weatherOpenServiceUv.Result, weatherTask.Result);
             }
 
-            if (weatherFiveDayTask.Result != null && weatherFiveDayTask.Result.cod != 500)
+            if (weatherTask.Result != null && weatherFiveDayTask.Result != null && weatherFiveDayTask.Result.cod != 500)
             {
                 MappingResult(weatherFiveDayTask.Result, weatherTask.Result);
             }
@@ -262,11 +262,11 @@ namespace zeusWeather
                     if (forecastday.hour[index].will_it_rain != 0 || forecastday.hour[index + 1].will_it_rain != 0 || forecastday.hour[index + 2].will_it_rain != 0)
                     {
                         var totalMessureFive = forecastday.hour[index].precip_mm + forecastday.hour[index + 1].precip_mm + forecastday.hour[index + 2].precip_mm;
-                        var diffrentMessure = Math.Abs(rain.RainMm - totalMessureFive) / 3;
+                        var diffrentMessure = (rain.RainMm - totalMessureFive) / 3;
 
-                        forecastday.hour[index].precip_mm = Math.Round(forecastday.hour[index].precip_mm + diffrentMessure, 2);
-                        forecastday.hour[index + 1].precip_mm = Math.Round(forecastday.hour[index + 1].precip_mm + diffrentMessure, 2);
-                        forecastday.hour[index + 2].precip_mm = Math.Round(forecastday.hour[index + 2].precip_mm + diffrentMessure, 2);
+                        forecastday.hour[index].precip_mm = Math.Round(Math.Max(0, forecastday.hour[index].precip_mm + diffrentMessure), 2);
+                        forecastday.hour[index + 1].precip_mm = Math.Round(Math.Max(0, forecastday.hour[index + 1].precip_mm + diffrentMessure), 2);
+                        forecastday.hour[index + 2].precip_mm = Math.Round(Math.Max(0, forecastday.hour[index + 2].precip_mm + diffrentMessure), 2);
                     }
                 }
             }

@@ -26,6 +26,10 @@ namespace zeusWeather
 
         bool _reDalyNotification = true;
 
+        bool _loopsRunning;
+
+        System.Threading.Timer _dailyTimer;
+
         int _hour, _minet, _widgetUpdate;
 
 
@@ -50,6 +54,9 @@ namespace zeusWeather
             if (prefs.GetBoolean("notification_Time_State", true))
                 SetUpTimer(new TimeSpan(_hour, _minet, 0));
 
+            if (_loopsRunning)
+                return StartCommandResult.Sticky;
+            _loopsRunning = true;
 
             RemoteViews remoteViews = new RemoteViews(context.PackageName, Resource.Layout.widget);
 
@@ -76,10 +83,10 @@ namespace zeusWeather
                     ddd = DateTime.ParseExact(prefs.GetString("notification_Time", "8:00"),
                      "H:m", CultureInfo.InvariantCulture);
 
-                    if (((_hour != Convert.ToInt32(ddd.ToString("HH", CultureInfo.InvariantCulture))
-                        || _minet != Convert.ToInt32(ddd.ToString("mm", CultureInfo.InvariantCulture)))
-                        && prefs.GetBoolean("notification_Time_State", true))
+                    if ((_hour != Convert.ToInt32(ddd.ToString("HH", CultureInfo.InvariantCulture))
+                        || _minet != Convert.ToInt32(ddd.ToString("mm", CultureInfo.InvariantCulture))
                         || _reDalyNotification)
+                        && prefs.GetBoolean("notification_Time_State", true))
                     {
                         _hour = Convert.ToInt32(ddd.ToString("HH",
                             CultureInfo.InvariantCulture));
@@ -615,7 +622,8 @@ namespace zeusWeather
             if (timeToGo < TimeSpan.Zero)
                 return;//            time already passed
 
-            new System.Threading.Timer(x =>
+            _dailyTimer?.Dispose();
+            _dailyTimer = new System.Threading.Timer(x =>
             {
                 this.SomeMethodRunsAt1600();
 

@@ -182,6 +182,8 @@ namespace Android.App
         /// <summary>The positive button: its text and handler.</summary>
         public string ButtonText { get; private set; }
         private EventHandler<DialogClickEventArgs> _handler;
+        /// <summary>The negative button's text; pressing it only closes the dialog.</summary>
+        public string NegativeButtonText { get; private set; }
 
         public AlertDialog(Context context) : base(context) { }
 
@@ -194,6 +196,8 @@ namespace Android.App
             ButtonText = text;
             _handler = handler;
         }
+
+        public void SetButton2(string text, EventHandler<DialogClickEventArgs> handler) => NegativeButtonText = text;
 
         /// <summary>The user presses the positive button.</summary>
         public void PressButton()

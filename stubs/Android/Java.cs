@@ -24,6 +24,11 @@ namespace Java.Lang
         public Exception(string message) : base(message) { }
     }
 
+    public class RuntimeException : Exception
+    {
+        public RuntimeException(string message) : base(message) { }
+    }
+
     public class IllegalStateException : Exception
     {
         public IllegalStateException(string message) : base(message) { }

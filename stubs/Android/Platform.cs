@@ -96,8 +96,10 @@ namespace Android.Locations
             return _phone.LastKnown.TryGetValue(provider, out var l) ? l : null;
         }
 
+        /// <summary>Updates come on the calling thread's looper: only the UI thread has one.</summary>
         public void RequestLocationUpdates(string provider, long minTime, float minDistance, ILocationListener listener)
         {
+            if (!_phone.IsUiThread) throw new Java.Lang.RuntimeException("Can't create handler inside thread that has not called Looper.prepare()");
             lock (_phone.LocationListeners) if (!_phone.LocationListeners.Contains(listener)) _phone.LocationListeners.Add(listener);
         }
 

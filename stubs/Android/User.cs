@@ -63,7 +63,7 @@ namespace Android.StandIn
             }
             foreach (var d in Dialogs.ToList())
             {
-                s.AppendLine("== dialog" + (d is AlertDialog a ? $": {a.Title} | {a.Message} | [{a.ButtonText}]" : ""));
+                s.AppendLine("== dialog" + (d is AlertDialog a ? $": {a.Title} | {a.Message} | [{a.ButtonText}]{(a.NegativeButtonText == null ? "" : $" [{a.NegativeButtonText}]")}" : ""));
                 if (d is TimePickerDialog t) s.AppendLine($"   time picker {t.Hour:00}:{t.Minute:00}{(t.Is24HourView ? " (24h)" : "")}");
                 if (d.ContentView != null) Views(s, d.ContentView.Shown());
             }

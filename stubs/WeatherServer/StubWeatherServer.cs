@@ -18,7 +18,7 @@ namespace WeatherServer
     public sealed class StubWeatherServer : IDisposable
     {
         // OpenWeatherMap's bias against APIXU (which reports the weather function as it is).
-        private const double OwmTempBias = 1.5, OwmWindFactor = 1.1, OwmRainFactor = 1.2, OwmUvBias = 0.6;
+        private const double OwmTempBias = 1.5, OwmWindFactor = 1.1, OwmRainFactor = 0.8, OwmUvBias = 0.6;
         private const int OwmHumidityBias = -4;
 
         private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
