@@ -79,7 +79,10 @@ namespace zeusWeather.Tests
                 var three = Enumerable.Range(at, 3).Select(i => (double)apixu[i]["precip_mm"]).ToList();
                 var share = ((double)entry["rain"]["3h"] - three.Sum()) / 3; // OpenWeatherMap measures less: each hour comes down
                 for (var i = 0; i < 3; i++)
-                    Assert.InRange(merged[at + i].precip_mm, System.Math.Max(0, three[i] + share) - 0.006, System.Math.Max(0, three[i] + share) + 0.006);
+                {
+                    var expected = System.Math.Max(0, three[i] + share); // never below none
+                    Assert.InRange(merged[at + i].precip_mm, expected - 0.006, expected + 0.006);
+                }
             }
         }
 
