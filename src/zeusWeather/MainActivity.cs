@@ -39,7 +39,7 @@ namespace zeusWeather
         public LocationManager LocationManager;
         public DrawerLayout DrawerLayout;
         public string _androidLanguage = "en";
-        private bool _runLocationSerch = true;
+        private bool _runLocationSearch = true;
         private string _provider;
         public bool LoadJustOneTime = true;
         private ConnectivityManager _connectivityManager;
@@ -129,7 +129,7 @@ namespace zeusWeather
             var notification = Intent.Extras?.GetString("notification");//check shoud show notification
             if (notification!=null)//shoud show notification
             {
-                ShowNotificationMessag(JsonConvert.DeserializeObject<NotificationMessage>(notification));
+                ShowNotificationMessage(JsonConvert.DeserializeObject<NotificationMessage>(notification));
                 if(_networkInfo!=null && _networkInfo.IsConnected)
                 {
                     using (var prefs2 = PreferenceManager.GetDefaultSharedPreferences(this))
@@ -147,7 +147,7 @@ namespace zeusWeather
             try
             {
                 //in Android O has problem with service
-                if(Build.VERSION.SdkInt< BuildVersionCodes.O && !CheckwetherServiceIsRunning())
+                if(Build.VERSION.SdkInt< BuildVersionCodes.O && !CheckWhetherServiceIsRunning())
                 {
                     StartService(new Intent(this,typeof(WeatherService)));
                 }
@@ -164,13 +164,13 @@ namespace zeusWeather
             MInterstitialAd.LoadAd(adRequest);
         }
 
-        public void ShowNotificationMessag(NotificationMessage messag)//notification from the server
+        public void ShowNotificationMessage(NotificationMessage message)//notification from the server
         {
             var builderNotification = new AlertDialog.Builder(this, Resource.Style.AlertDialogCustom);
             AlertDialog alertNotification = builderNotification.Create();
-            alertNotification.SetTitle(messag.MessageHeder);
-            alertNotification.SetMessage(messag.MessageText);
-            alertNotification.SetIcon(messag.Icon);
+            alertNotification.SetTitle(message.MessageHeder);
+            alertNotification.SetMessage(message.MessageText);
+            alertNotification.SetIcon(message.Icon);
             alertNotification.Window.Attributes.WindowAnimations = Resource.Style.DialogAnimation;
             alertNotification.Window.SetBackgroundDrawableResource(Resource.Drawable.ic_location);
             alertNotification.SetButton(Resources.GetString(Resource.String.buttonok), (c, ev) =>
@@ -178,16 +178,16 @@ namespace zeusWeather
 
                     var parms = new Bundle();
                     parms.PutString(Firebase.Analytics.FirebaseAnalytics.Param.ItemId, DateTime.Now.ToString("dd-MM-yyyy H:mm:ss", CultureInfo.InvariantCulture));
-                    parms.PutString(Firebase.Analytics.FirebaseAnalytics.Param.ItemName, messag.MessageHeder);
+                    parms.PutString(Firebase.Analytics.FirebaseAnalytics.Param.ItemName, message.MessageHeder);
                     parms.PutString(Firebase.Analytics.FirebaseAnalytics.Param.ContentType, "UserNotification");
                     FirebaseAnalytics.LogEvent("UserNotification", parms);
 
 
                 var prefs = PreferenceManager.GetDefaultSharedPreferences(this);
-                var wetherBuffer = prefs.GetString("weather_Temp", "null").ToString();
-                if (wetherBuffer != "null")
+                var weatherBuffer = prefs.GetString("weather_Temp", "null");
+                if (weatherBuffer != "null")
                 {
-                    GlobaleWeatherModel = JsonConvert.DeserializeObject<WeatherModel>(wetherBuffer);
+                    GlobaleWeatherModel = JsonConvert.DeserializeObject<WeatherModel>(weatherBuffer);
                     var indexDay = GetIndexDay(GlobaleWeatherModel.forecast.forecastday);
                     if (indexDay == -1)
                     {
@@ -207,14 +207,14 @@ namespace zeusWeather
         {
             new Task(() =>
             {
-                while (_runLocationSerch)
+                while (_runLocationSearch)
                 {
                     if (_userHasNotRunGps)
                     {
                         var fm = SupportFragmentManager.BeginTransaction();
                         var dialog = new DialogSignUp(this, _androidLanguage);
                         dialog.Show(fm, "dialog fragment");
-                        _runLocationSerch = false;
+                        _runLocationSearch = false;
                         _appAskForGps = false;
                         _userHasNotRunGps = false;
                     }
@@ -229,9 +229,9 @@ namespace zeusWeather
             if (_provider != null && !LocationManager.IsProviderEnabled(_provider))
             {
                 var prefs = PreferenceManager.GetDefaultSharedPreferences(this);
-                var _lastLocationLatitote = prefs.GetString("last_location_Latitude", "null");
-                var _lastLocationLongitude = prefs.GetString("last_location_Longitude", "null");
-                if (_lastLocationLatitote == "null" && _lastLocationLongitude == "null")
+                var lastLocationLatitude = prefs.GetString("last_location_Latitude", "null");
+                var lastLocationLongitude = prefs.GetString("last_location_Longitude", "null");
+                if (lastLocationLatitude == "null" && lastLocationLongitude == "null")
                 {
                     Snackbar.Make(DrawerLayout, Resources.GetString(Resource.String.is_gps_open), Snackbar.LengthLong).Show();
                     Show_Dialog_Gps();
@@ -243,8 +243,7 @@ namespace zeusWeather
             {
                 try
                 {
-                    LocationManager m = (LocationManager)GetSystemService(Context.LocationService);
-                    if (m.IsProviderEnabled(LocationManager.NetworkProvider) && LocationManager.GetLastKnownLocation(LocationManager.NetworkProvider) != null)
+                    if (LocationManager.IsProviderEnabled(LocationManager.NetworkProvider) && LocationManager.GetLastKnownLocation(LocationManager.NetworkProvider) != null)
                     {
                         var location = LocationManager.GetLastKnownLocation(LocationManager.NetworkProvider);
                         var prefs = PreferenceManager.GetDefaultSharedPreferences(this);
@@ -254,7 +253,7 @@ namespace zeusWeather
                         getweather.Execute("");
                         return true;
                     }
-                    else if (m.IsProviderEnabled(LocationManager.PassiveProvider) && LocationManager.GetLastKnownLocation(LocationManager.PassiveProvider) != null)
+                    else if (LocationManager.IsProviderEnabled(LocationManager.PassiveProvider) && LocationManager.GetLastKnownLocation(LocationManager.PassiveProvider) != null)
                     {
                         var location = LocationManager.GetLastKnownLocation(LocationManager.PassiveProvider);
                         var prefs = PreferenceManager.GetDefaultSharedPreferences(this);
@@ -269,7 +268,7 @@ namespace zeusWeather
                 {
                     if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
                     {
-                        GetLocationCompatAsync();
+                        GetLocationCompat();
                     }
                     return false;
                 }
@@ -306,7 +305,6 @@ namespace zeusWeather
         public int GetIndexDay(List<Forecastday> dayList)
         {
             //check shoud show the tabFrage
-            var retvalue = -1;
             for (int i = 0; i < dayList.Count; i++)
             {
                 if (DateTime.ParseExact(dayList[i].date, "yyyy-MM-dd", CultureInfo.InvariantCulture).Date == DateTime.Today)
@@ -314,10 +312,10 @@ namespace zeusWeather
                     return i;
                 }
             }
-            return retvalue;
+            return -1;
         }
 
-        public void GetLocationCompatAsync()
+        public void GetLocationCompat()
         {
             if (Build.VERSION.SdkInt < BuildVersionCodes.M)
             {
@@ -363,14 +361,14 @@ namespace zeusWeather
         private void Show_Dialog_Gps()
         {
             OneTimeInternetDialog = false;
-            var builderInternet = new AlertDialog.Builder(this, Resource.Style.AlertDialogCustom);
-            AlertDialog alertInternet = builderInternet.Create();
-            alertInternet.SetTitle(Resources.GetString(Resource.String.no_gps));
-            alertInternet.SetMessage(Resources.GetString(Resource.String.is_gps_open));
-            alertInternet.SetIcon(Resource.Drawable.ic_no_gps);
-            alertInternet.Window.Attributes.WindowAnimations = Resource.Style.DialogAnimation;
-            alertInternet.Window.SetBackgroundDrawableResource(Resource.Drawable.ic_location);
-            alertInternet.SetButton(Resources.GetString(Resource.String.buttonok), (c, ev) =>
+            var builderGps = new AlertDialog.Builder(this, Resource.Style.AlertDialogCustom);
+            AlertDialog alertGps = builderGps.Create();
+            alertGps.SetTitle(Resources.GetString(Resource.String.no_gps));
+            alertGps.SetMessage(Resources.GetString(Resource.String.is_gps_open));
+            alertGps.SetIcon(Resource.Drawable.ic_no_gps);
+            alertGps.Window.Attributes.WindowAnimations = Resource.Style.DialogAnimation;
+            alertGps.Window.SetBackgroundDrawableResource(Resource.Drawable.ic_location);
+            alertGps.SetButton(Resources.GetString(Resource.String.buttonok), (c, ev) =>
             {
                 var intent = new Intent(ActionLocationSourceSettings);
                 StartActivity(intent);
@@ -379,7 +377,7 @@ namespace zeusWeather
             }
             );
 
-            alertInternet.Show();
+            alertGps.Show();
         }
 
         public void User_help_pay()
@@ -401,7 +399,7 @@ namespace zeusWeather
 
         }
 
-        private bool CheckwetherServiceIsRunning()
+        private bool CheckWhetherServiceIsRunning()
         {
             var manager = (ActivityManager)GetSystemService(Context.ActivityService);
             if (manager != null)
@@ -456,10 +454,10 @@ namespace zeusWeather
                     if (!GetLocation())
                     {
                         var prefs = PreferenceManager.GetDefaultSharedPreferences(this);
-                        var wetherBuffer = prefs.GetString("weather_Temp", "null");
-                        if (wetherBuffer != "null")
+                        var weatherBuffer = prefs.GetString("weather_Temp", "null");
+                        if (weatherBuffer != "null")
                         {
-                            var weatherModelTemp = JsonConvert.DeserializeObject<WeatherModel>(wetherBuffer);
+                            var weatherModelTemp = JsonConvert.DeserializeObject<WeatherModel>(weatherBuffer);
                             var builderAboutShare = new AlertDialog.Builder(this, Resource.Style.AlertDialogCustom);
                             using (AlertDialog alertAboutShare = builderAboutShare.Create())
                             {
@@ -480,10 +478,10 @@ namespace zeusWeather
                                     catch
                                     {
                                     }
-                                    wetherBuffer = prefs.GetString("weather_Temp", "null").ToString();
-                                    if (wetherBuffer != "null")
+                                    weatherBuffer = prefs.GetString("weather_Temp", "null");
+                                    if (weatherBuffer != "null")
                                     {
-                                        SetWeatherBuffer(wetherBuffer);
+                                        SetWeatherBuffer(weatherBuffer);
                                     }
                                 }
                 );
@@ -543,32 +541,30 @@ namespace zeusWeather
                     }
                     else
                     {
-                        _runLocationSerch = false;
+                        _runLocationSearch = false;
                         _appAskForGps = false;
 
                         try
                         {
-                            LocationManager m = (LocationManager)GetSystemService(Context.LocationService);
-
-                            if (m.IsProviderEnabled(LocationManager.NetworkProvider))
+                            if (LocationManager.IsProviderEnabled(LocationManager.NetworkProvider))
                             {
                                 Location location = null;
                                 if (LocationManager != null)
                                 {
-                                    var l = LocationManager.GetLastKnownLocation(LocationManager.GpsProvider);
-                                    if (l != null)
+                                    var gpsLocation = LocationManager.GetLastKnownLocation(LocationManager.GpsProvider);
+                                    if (gpsLocation != null)
                                     {
-                                        location = l;
+                                        location = gpsLocation;
                                     }
-                                    var l1 = LocationManager.GetLastKnownLocation(LocationManager.NetworkProvider);
-                                    if (l1 != null)
+                                    var networkLocation = LocationManager.GetLastKnownLocation(LocationManager.NetworkProvider);
+                                    if (networkLocation != null)
                                     {
-                                        location = l1;
+                                        location = networkLocation;
                                     }
-                                    var l2 = LocationManager.GetLastKnownLocation(LocationManager.PassiveProvider);
-                                    if (l2 != null)
+                                    var passiveLocation = LocationManager.GetLastKnownLocation(LocationManager.PassiveProvider);
+                                    if (passiveLocation != null)
                                     {
-                                        location = l2;
+                                        location = passiveLocation;
                                     }
 
 
@@ -621,17 +617,17 @@ namespace zeusWeather
             {
                 if ((DateTime.Now - _LastViewTime).TotalHours > 2)
                 {
-                    string weatherTemb;
+                    string weatherTemp;
                     using (var prefs = PreferenceManager.GetDefaultSharedPreferences(this))
                     {
-                        weatherTemb = prefs.GetString("weather_Temp", "null");
+                        weatherTemp = prefs.GetString("weather_Temp", "null");
                         _lastLocationLatitude = prefs.GetString("last_location_Latitude", "null");
                         _lastLocationLongitude = prefs.GetString("last_location_Longitude", "null");
                     }
                     if (_networkInfo == null || !_networkInfo.IsConnected)
                     {
-                        if (weatherTemb != "null")
-                            SetWeatherBuffer(weatherTemb);
+                        if (weatherTemp != "null")
+                            SetWeatherBuffer(weatherTemp);
                         Show_Dialog_Internet();
                     }
                     else
@@ -750,16 +746,16 @@ namespace zeusWeather
         }
         private class AdListener : Android.Gms.Ads.AdListener
         {
-            private readonly MainActivity _that;
-            public AdListener(MainActivity t)
+            private readonly MainActivity _activity;
+            public AdListener(MainActivity activity)
             {
-                _that = t;
+                _activity = activity;
             }
             public override void OnAdLoaded()
             {
-                if (_that.HasShowAds)
+                if (_activity.HasShowAds)
                 {
-                    _that.User_help_pay();
+                    _activity.User_help_pay();
                 }
             }
             public override void OnAdClosed()
