@@ -33,27 +33,27 @@ namespace zeusWeather
         public WeatherModel GlobaleWeatherModel;
         public static int TextSizeChart = 25;
         public string Location;
-        private readonly MainActivity _ccont;
+        private readonly MainActivity _mainActivity;
 
-        public GeneralSlidingTabsFragment(MainActivity cont, WeatherModel model)
+        public GeneralSlidingTabsFragment(MainActivity mainActivity, WeatherModel model)
         {
-            _ccont = cont;
+            _mainActivity = mainActivity;
             GlobaleWeatherModel = model;
 
             string first = "";
             string second = "";
             if (model.forecast.forecastday.Count <= 10)
             {
-                first = string.Format(cont.Resources.GetString(Resource.String.Chart_and_Forecasts),
+                first = string.Format(mainActivity.Resources.GetString(Resource.String.Chart_and_Forecasts),
                     model.forecast.forecastday.Count);
-                second = string.Format(cont.Resources.GetString(Resource.String.Chart_and_Forecasts1),
+                second = string.Format(mainActivity.Resources.GetString(Resource.String.Chart_and_Forecasts1),
                     model.forecast.forecastday.Count);
             }
             if (model.forecast.forecastday.Count > 10)
             {
-                first = string.Format(cont.Resources.GetString(Resource.String.Chart_and_Forecasts2),
+                first = string.Format(mainActivity.Resources.GetString(Resource.String.Chart_and_Forecasts2),
                     model.forecast.forecastday.Count);
-                second = string.Format(cont.Resources.GetString(Resource.String.Chart_and_Forecasts3),
+                second = string.Format(mainActivity.Resources.GetString(Resource.String.Chart_and_Forecasts3),
                     model.forecast.forecastday.Count);
             }
             GlobleItems.Add(first);
@@ -66,20 +66,20 @@ namespace zeusWeather
             }
 
             //Adjust text size in Chart
-            ScreenLayout screenLayout = cont.Resources.Configuration.ScreenLayout & ScreenLayout.SizeMask;
+            ScreenLayout screenLayout = mainActivity.Resources.Configuration.ScreenLayout & ScreenLayout.SizeMask;
             switch (screenLayout)
             {
                 case ScreenLayout.SizeXlarge:
-                    TextSizeChart = (int)(22 * _ccont.Resources.DisplayMetrics.Density);
+                    TextSizeChart = (int)(22 * _mainActivity.Resources.DisplayMetrics.Density);
                     break;
                 case ScreenLayout.SizeLarge:
-                    TextSizeChart = (int)(19 * _ccont.Resources.DisplayMetrics.Density);
+                    TextSizeChart = (int)(19 * _mainActivity.Resources.DisplayMetrics.Density);
                     break;
                 case ScreenLayout.SizeNormal:
-                    TextSizeChart = (int)(14 * _ccont.Resources.DisplayMetrics.Density);
+                    TextSizeChart = (int)(14 * _mainActivity.Resources.DisplayMetrics.Density);
                     break;
                 case ScreenLayout.SizeSmall:
-                    TextSizeChart = (int)(10 * _ccont.Resources.DisplayMetrics.Density);
+                    TextSizeChart = (int)(10 * _mainActivity.Resources.DisplayMetrics.Density);
                     break;
                 default:
                     throw new ArgumentOutOfRangeException();
@@ -97,7 +97,7 @@ namespace zeusWeather
             _mViewPager = view.FindViewById<ViewPager>(Resource.Id.viewPager);
             if (GlobleItems.Any())
             {
-                _mViewPager.Adapter = new WeatherSamplePagerAdapter(_ccont, GlobaleWeatherModel, GlobleItems);
+                _mViewPager.Adapter = new WeatherSamplePagerAdapter(_mainActivity, GlobaleWeatherModel, GlobleItems);
             }
 
             _mSlidingTabScrollView.ViewPager = _mViewPager;
@@ -114,10 +114,10 @@ namespace zeusWeather
             private string _lastLocationLatitude;
             private string _lastLocationLongitude;
 
-            public WeatherSamplePagerAdapter(MainActivity cc, WeatherModel weather, List<string> globleItems)
+            public WeatherSamplePagerAdapter(MainActivity mainActivity, WeatherModel weather, List<string> globleItems)
             {
-                Context = cc;
-                _activityV4 = cc;
+                Context = mainActivity;
+                _activityV4 = mainActivity;
                 _weather = weather;
                 _items = globleItems;
 
@@ -237,7 +237,7 @@ namespace zeusWeather
                     Entry[] entriesPrecipMm = new Entry[_weather.forecast.forecastday.Count];
                     Entry[] entriesWindSpeed = new Entry[_weather.forecast.forecastday.Count];
                     Entry[] entriesVisibility = new Entry[_weather.forecast.forecastday.Count];
-                    var noNight = false;
+                    var hasRainPossibility = false;
 
                     //check how many of low UV index           
                     var countLow = 0;
@@ -248,8 +248,8 @@ namespace zeusWeather
                         countLow++;
                     }
                     var entriesUv = new Entry[countLow];
-                    var nightLow = new List<string>();
-                    var nightUv = new List<string>();
+                    var arabicUvLevels = new List<string>();
+                    var arabicDayNames = new List<string>();
 
 
                     if (prefScaleKm)
@@ -274,7 +274,7 @@ namespace zeusWeather
                         String dayOfTheWeek = dt.ToString("dddd", provider);
                         if (CultureInfo.CurrentUICulture.TwoLetterISOLanguageName == "ar")
                         {
-                            nightUv.Add(dt.ToString("dddd", provider));
+                            arabicDayNames.Add(dt.ToString("dddd", provider));
                             dayOfTheWeek = ".";
                         }
 
@@ -286,7 +286,7 @@ namespace zeusWeather
                             var valueUv = UV_Level(uv);
                             if (CultureInfo.CurrentUICulture.TwoLetterISOLanguageName == "ar")
                             {
-                                nightLow.Add(valueUv);
+                                arabicUvLevels.Add(valueUv);
                                 valueUv = ".";
                             }
                             var entry = new Entry((float) _weather.forecast.forecastday[i].day.uv)
@@ -301,7 +301,7 @@ namespace zeusWeather
                         if (prefTemperatureC)
                         {
                             var cels = Convert.ToInt32(_weather.forecast.forecastday[i].day.avgtemp_c);
-                            var entry = new Entry((float) Convert.ToInt32(_weather.forecast.forecastday[i].day.avgtemp_c))
+                            var entry = new Entry(Convert.ToInt32(_weather.forecast.forecastday[i].day.avgtemp_c))
                             {
                                 Label = dayOfTheWeek,
                                 ValueLabel = cels + "°",
@@ -312,7 +312,7 @@ namespace zeusWeather
                         else
                         {
                             var fahrenheit = Convert.ToInt32(_weather.forecast.forecastday[i].day.avgtemp_f);
-                            var entry = new Entry((float) Convert.ToInt32(_weather.forecast.forecastday[i].day.avgtemp_f))
+                            var entry = new Entry(Convert.ToInt32(_weather.forecast.forecastday[i].day.avgtemp_f))
                             {
                                 Label = dayOfTheWeek,
                                 ValueLabel = fahrenheit + "℉",
@@ -324,7 +324,7 @@ namespace zeusWeather
                         if (prefScaleKm)
                         {
                             var entry =
-                                new Entry((float) Convert.ToInt32(_weather.forecast.forecastday[i].day.maxwind_kph))
+                                new Entry(Convert.ToInt32(_weather.forecast.forecastday[i].day.maxwind_kph))
                                 {
                                     Label = dayOfTheWeek,
                                     ValueLabel =
@@ -339,7 +339,7 @@ namespace zeusWeather
 
                             var entry1 =
                                 new Entry(
-                                    (float) Convert.ToInt32(_weather.forecast.forecastday[i].day.avgvis_km))
+                                    Convert.ToInt32(_weather.forecast.forecastday[i].day.avgvis_km))
                                 {
                                     Label = dayOfTheWeek,
                                     ValueLabel =
@@ -351,7 +351,7 @@ namespace zeusWeather
                         else
                         {
                             var entry =
-                                new Entry((float) Convert.ToInt32(_weather.forecast.forecastday[i].day.maxwind_mph))
+                                new Entry(Convert.ToInt32(_weather.forecast.forecastday[i].day.maxwind_mph))
                                 {
                                     Label = dayOfTheWeek,
                                     ValueLabel =
@@ -366,7 +366,7 @@ namespace zeusWeather
 
                             var entry1 =
                                 new Entry(
-                                    (float) Convert.ToInt32(_weather.forecast.forecastday[i].day.avgvis_miles))
+                                    Convert.ToInt32(_weather.forecast.forecastday[i].day.avgvis_miles))
                                 {
                                     Label = dayOfTheWeek,
                                     ValueLabel =
@@ -375,7 +375,7 @@ namespace zeusWeather
                                 };
                             entriesVisibility[i] = entry1;
                         }
-                        var entry2 = new Entry((float) GetRainPossibility(_weather.forecast.forecastday[i]))
+                        var entry2 = new Entry(GetRainPossibility(_weather.forecast.forecastday[i]))
                         {
                             Label = dayOfTheWeek,
                             ValueLabel = GetRainPossibility(_weather.forecast.forecastday[i]) + " %",
@@ -383,7 +383,7 @@ namespace zeusWeather
                         };
                         entriesRainPossibility[i] = entry2;
                         if (Math.Abs(entry2.Value) > 0)
-                            noNight = true;
+                            hasRainPossibility = true;
 
                         var entry3 = new Entry((float) _weather.forecast.forecastday[i].day.totalprecip_mm)
                         {
@@ -396,23 +396,23 @@ namespace zeusWeather
                         entriesPrecipMm[i] = entry3;
                     }
 
-                    TextView ducvTxt = view.FindViewById<TextView>(Resource.Id.textViewDayUvIndex);
-                    TextView ducv2Txt = view.FindViewById<TextView>(Resource.Id.textViewDayUvIndex2);
-                    TextView dutv2Txt = view.FindViewById<TextView>(Resource.Id.textViewDayUvIndex3);
-                    TextView dutvTxt = view.FindViewById<TextView>(Resource.Id.textViewDayUvIndex1);
-                    TextView ductTxt = view.FindViewById<TextView>(Resource.Id.textViewDayCloudTemperature);
-                    TextView dutTxt = view.FindViewById<TextView>(Resource.Id.textViewDayUvTemperature);
-                    TextView ductv = view.FindViewById<TextView>(Resource.Id.textViewDayCloudIndex);
+                    TextView dayUvIndexText = view.FindViewById<TextView>(Resource.Id.textViewDayUvIndex);
+                    TextView dayUvIndex2Text = view.FindViewById<TextView>(Resource.Id.textViewDayUvIndex2);
+                    TextView dayUvIndex3Text = view.FindViewById<TextView>(Resource.Id.textViewDayUvIndex3);
+                    TextView dayUvIndex1Text = view.FindViewById<TextView>(Resource.Id.textViewDayUvIndex1);
+                    TextView dayCloudTemperatureText = view.FindViewById<TextView>(Resource.Id.textViewDayCloudTemperature);
+                    TextView dayUvTemperatureText = view.FindViewById<TextView>(Resource.Id.textViewDayUvTemperature);
+                    TextView dayCloudIndexText = view.FindViewById<TextView>(Resource.Id.textViewDayCloudIndex);
 
-                    if (nightUv.Count == 0)
+                    if (arabicDayNames.Count == 0)
                     {
-                        ducvTxt.Visibility = ViewStates.Gone;
-                        dutv2Txt.Visibility = ViewStates.Gone;
-                        ducv2Txt.Visibility = ViewStates.Gone;
-                        dutvTxt.Visibility = ViewStates.Gone;
-                        ductTxt.Visibility = ViewStates.Gone;
-                        dutTxt.Visibility = ViewStates.Gone;
-                        ductv.Visibility = ViewStates.Gone;
+                        dayUvIndexText.Visibility = ViewStates.Gone;
+                        dayUvIndex3Text.Visibility = ViewStates.Gone;
+                        dayUvIndex2Text.Visibility = ViewStates.Gone;
+                        dayUvIndex1Text.Visibility = ViewStates.Gone;
+                        dayCloudTemperatureText.Visibility = ViewStates.Gone;
+                        dayUvTemperatureText.Visibility = ViewStates.Gone;
+                        dayCloudIndexText.Visibility = ViewStates.Gone;
                     }
                     else
                     {
@@ -423,24 +423,24 @@ namespace zeusWeather
                             spaceS = spaceS + " ";
                         }
 
-                        for (int i = nightUv.Count - 1; i >= 0; i--)
+                        for (int i = arabicDayNames.Count - 1; i >= 0; i--)
                         {
-                            ducvTxt.Text = ducvTxt.Text + nightUv[i] + spaceS;
-                            dutv2Txt.Text = dutv2Txt.Text + nightUv[i] + spaceS;
-                            dutvTxt.Text = dutvTxt.Text + nightUv[i] + spaceS;
-                            ducv2Txt.Text = ducv2Txt.Text + nightUv[i] + spaceS;
-                            ductv.Text = ductv.Text + nightUv[i] + spaceS;
+                            dayUvIndexText.Text = dayUvIndexText.Text + arabicDayNames[i] + spaceS;
+                            dayUvIndex3Text.Text = dayUvIndex3Text.Text + arabicDayNames[i] + spaceS;
+                            dayUvIndex1Text.Text = dayUvIndex1Text.Text + arabicDayNames[i] + spaceS;
+                            dayUvIndex2Text.Text = dayUvIndex2Text.Text + arabicDayNames[i] + spaceS;
+                            dayCloudIndexText.Text = dayCloudIndexText.Text + arabicDayNames[i] + spaceS;
                         }
 
-                        for (int i = nightLow.Count - 1; i >= 0; i--)
+                        for (int i = arabicUvLevels.Count - 1; i >= 0; i--)
                         {
-                            ductTxt.Text = ductTxt.Text + nightUv[i] + spaceS + spaceS + spaceS + spaceS;
-                            dutTxt.Text = dutTxt.Text + nightLow[i] + spaceS + spaceS + spaceS + spaceS;
+                            dayCloudTemperatureText.Text = dayCloudTemperatureText.Text + arabicDayNames[i] + spaceS + spaceS + spaceS + spaceS;
+                            dayUvTemperatureText.Text = dayUvTemperatureText.Text + arabicUvLevels[i] + spaceS + spaceS + spaceS + spaceS;
                         }
                     }
 
                     //gen precipitation
-                    LineChart chartV = new LineChart
+                    LineChart chartPrecipMm = new LineChart
                     {
                         Entries = entriesPrecipMm,
                         LabelTextSize = TextSizeChart,
@@ -449,7 +449,7 @@ namespace zeusWeather
                         LineMode = LineMode.Straight
                     };
                     ChartView chartViewPrecipMm = view.FindViewById<ChartView>(Resource.Id.chartView5);
-                    chartViewPrecipMm.Chart = chartV;
+                    chartViewPrecipMm.Chart = chartPrecipMm;
 
                     //gen temp
                     LineChart chartTemp = new LineChart
@@ -514,7 +514,7 @@ namespace zeusWeather
                     LinearLayout titleRainPossibilityLinear = view.FindViewById<LinearLayout>(Resource.Id.titleRp);
                     LinearLayout titleLinear = view.FindViewById<LinearLayout>(Resource.Id.titleVI);
 
-                    if (!noNight)
+                    if (!hasRainPossibility)
                     {
                         titleRainPossibilityLinear.Visibility = ViewStates.Gone;
                         titleLinear.Visibility = ViewStates.Gone;
@@ -658,50 +658,50 @@ namespace zeusWeather
                 return "#006CA9";
             }
 
-            public string ColorUv(int celsius)
+            public string ColorUv(int uv)
             {
-                if (celsius >= 0 & celsius <= 3)
+                if (uv >= 0 & uv <= 3)
                 {
                     return "#007F00";
                 }
-                if (celsius > 3 & celsius <= 6)
+                if (uv > 3 & uv <= 6)
                 {
                     return "#E5E500";
                 }
-                if (celsius > 6 & celsius <= 8)
+                if (uv > 6 & uv <= 8)
                 {
                     return "#ffa500";
                 }
-                if (celsius > 8 & celsius <= 11)
+                if (uv > 8 & uv <= 11)
                 {
                     return "#ff0000";
                 }
-                if (celsius > 11)
+                if (uv > 11)
                 {
                     return "#ee1aee";
                 }
                 return "#000000";
             }
 
-            public string UV_Level(int celsius)
+            public string UV_Level(int uv)
             {
-                if (celsius >= 0 & celsius <= 3)
+                if (uv >= 0 & uv <= 3)
                 {
                     return Context.Resources.GetString(Resource.String.low);
                 }
-                if (celsius > 3 & celsius <= 6)
+                if (uv > 3 & uv <= 6)
                 {
                     return Context.Resources.GetString(Resource.String.medium);
                 }
-                if (celsius > 6 & celsius <= 8)
+                if (uv > 6 & uv <= 8)
                 {
                     return Context.Resources.GetString(Resource.String.high);
                 }
-                if (celsius > 8 & celsius <= 11)
+                if (uv > 8 & uv <= 11)
                 {
                     return Context.Resources.GetString(Resource.String.very_high);
                 }
-                if (celsius > 11)
+                if (uv > 11)
                 {
                     return Context.Resources.GetString(Resource.String.extreme);
                 }
