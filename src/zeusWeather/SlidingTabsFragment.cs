@@ -38,13 +38,13 @@ namespace zeusWeather
 		public static int TextSizeChart = 25;
 		public string Location;
 
-		private readonly MainActivity _ccont;
+		private readonly MainActivity _mainActivity;
 
-		public SlidingTabsFragment(MainActivity cont, WeatherModel model)
+		public SlidingTabsFragment(MainActivity mainActivity, WeatherModel model)
 		{
-			_ccont = cont;
+			_mainActivity = mainActivity;
 			GlobaleWeatherModel = model;
-			GlobleItems.Add(_ccont.Resources.GetString(Resource.String.today));
+			GlobleItems.Add(_mainActivity.Resources.GetString(Resource.String.today));
 
 			if (GlobaleWeatherModel.forecast != null)
 			{
@@ -63,12 +63,12 @@ namespace zeusWeather
 					       ", "+ GlobaleWeatherModel.location.name;
 			}
 
-			switch (_ccont.Resources.Configuration.ScreenLayout & ScreenLayout.SizeMask)
+			switch (_mainActivity.Resources.Configuration.ScreenLayout & ScreenLayout.SizeMask)
 			{
 				case ScreenLayout.SizeXlarge:
 					{
 						const int textSize = 22;
-						TextSizeChart = (int)(textSize * _ccont.Resources.DisplayMetrics.Density);
+						TextSizeChart = (int)(textSize * _mainActivity.Resources.DisplayMetrics.Density);
 					}
 
 					break;
@@ -76,7 +76,7 @@ namespace zeusWeather
 				case ScreenLayout.SizeLarge:
 					{
 						const int textSize = 19;
-						TextSizeChart = (int)(textSize * _ccont.Resources.DisplayMetrics.Density);
+						TextSizeChart = (int)(textSize * _mainActivity.Resources.DisplayMetrics.Density);
 					}
 
 					break;
@@ -84,7 +84,7 @@ namespace zeusWeather
 				case ScreenLayout.SizeNormal:
 					{
 						const int textSize = 14;
-						TextSizeChart = (int)(textSize * _ccont.Resources.DisplayMetrics.Density);
+						TextSizeChart = (int)(textSize * _mainActivity.Resources.DisplayMetrics.Density);
 					}
 
 					break;
@@ -92,7 +92,7 @@ namespace zeusWeather
 				case ScreenLayout.SizeSmall:
 					{
 						const int textSize = 10;
-						TextSizeChart = (int)(textSize * _ccont.Resources.DisplayMetrics.Density);
+						TextSizeChart = (int)(textSize * _mainActivity.Resources.DisplayMetrics.Density);
 					}
 
 					break;
@@ -100,7 +100,7 @@ namespace zeusWeather
 				case ScreenLayout.SizeMask:
 					{
 						const int textSize = 14;
-						TextSizeChart = (int)(textSize * _ccont.Resources.DisplayMetrics.Density);
+						TextSizeChart = (int)(textSize * _mainActivity.Resources.DisplayMetrics.Density);
 					}
 
 					break;
@@ -123,20 +123,20 @@ namespace zeusWeather
 
 			if (GlobleItems.Any())
 			{
-				_mViewPager.Adapter = new SamplePagerAdapter(_ccont, GlobleItems, GlobaleWeatherModel.forecast.forecastday, GlobaleWeatherModel.current, GlobaleWeatherModel.AirQuality, Location);
+				_mViewPager.Adapter = new SamplePagerAdapter(_mainActivity, GlobleItems, GlobaleWeatherModel.forecast.forecastday, GlobaleWeatherModel.current, GlobaleWeatherModel.AirQuality, Location);
 			}
 
 			_mViewPager.PageSelected += (vpsender, ee) =>
-			  _ccont.RunOnUiThread(async () =>
+			  _mainActivity.RunOnUiThread(async () =>
 			  {
 				  await Task.Delay(300);
-				  if (!_ccont.animationTaskListHumAir[_mViewPager.CurrentItem].IsCompleted)
+				  if (!_mainActivity.animationTaskListHumAir[_mViewPager.CurrentItem].IsCompleted)
 				  {
-					  _ccont.animationTaskListHumAir[_mViewPager.CurrentItem].Start();
+					  _mainActivity.animationTaskListHumAir[_mViewPager.CurrentItem].Start();
 				  }
-				  if (!_ccont.animationTaskListRain[_mViewPager.CurrentItem].IsCompleted)
+				  if (!_mainActivity.animationTaskListRain[_mViewPager.CurrentItem].IsCompleted)
 				  {
-					  _ccont.animationTaskListRain[_mViewPager.CurrentItem].Start();
+					  _mainActivity.animationTaskListRain[_mViewPager.CurrentItem].Start();
 				  }
 			  });
 
@@ -191,21 +191,21 @@ namespace zeusWeather
 		{
 			private readonly List<string> _items;
 			private readonly List<Forecastday> _forecast;
-			private readonly string _loactionName;
+			private readonly string _locationName;
 			private readonly MainActivity _context;
-			private readonly Current _correntWether;
+			private readonly Current _currentWeather;
 			private readonly AirQuality _airQuality;
 			private readonly bool _celsius;
 			private readonly bool _kilometers;
 			private readonly FragmentActivity _activityV4;
-			public SamplePagerAdapter(MainActivity cc, List<string> glist, List<Forecastday> forecastt, Current current, AirQuality airQuality, string loactionName)
+			public SamplePagerAdapter(MainActivity mainActivity, List<string> items, List<Forecastday> forecast, Current current, AirQuality airQuality, string locationName)
 			{
-				_context = cc;
-				_activityV4 = cc;
-				_items = glist;
-				_forecast = forecastt;
-				_loactionName = loactionName;
-				_correntWether = current;
+				_context = mainActivity;
+				_activityV4 = mainActivity;
+				_items = items;
+				_forecast = forecast;
+				_locationName = locationName;
+				_currentWeather = current;
 				_airQuality = airQuality;
 				var prefs = PreferenceManager.GetDefaultSharedPreferences(_context);
 				_celsius = prefs.GetBoolean("celsius_Settings", true);
@@ -247,7 +247,7 @@ namespace zeusWeather
 						 fabCake.Visibility = ViewStates.Visible;
 						 fabMain.Animate().Rotation(135f);
 
-						 if ((int)Build.VERSION.SdkInt <= 19)
+						 if (Build.VERSION.SdkInt <= BuildVersionCodes.Kitkat)
 						 {
 							 fabAirballoon.Animate().TranslationY(-140f).Rotation(0f);
 							 fabCake.Animate().TranslationY(-70f).Rotation(0f);
@@ -258,12 +258,11 @@ namespace zeusWeather
 							 fabCake.Animate().TranslationY(70f / 10).Rotation(0f);
 						 }
 						 //Firebase analytics
-						 var event2 = new Bundle();
-						 event2.PutString("item_id",DateTime.Now.ToString("dd-MM-yyyy H:mm:ss", CultureInfo.InvariantCulture));
-						 event2.PutString("item_name", "FloatingButton-open-" + position);
-						 event2.PutString("content_type", "FloatingButton-open");
-						 var strEvent2 = "FloatingButton-open";
-						 _context.FirebaseAnalytics.LogEvent(strEvent2, event2);
+						 var eventParams = new Bundle();
+						 eventParams.PutString("item_id",DateTime.Now.ToString("dd-MM-yyyy H:mm:ss", CultureInfo.InvariantCulture));
+						 eventParams.PutString("item_name", "FloatingButton-open-" + position);
+						 eventParams.PutString("content_type", "FloatingButton-open");
+						 _context.FirebaseAnalytics.LogEvent("FloatingButton-open", eventParams);
 
 					 }
 					 else
@@ -294,12 +293,11 @@ namespace zeusWeather
 					}
 
 					//Firebase analytics
-					var event2 = new Bundle();
-					event2.PutString("item_id", DateTime.Now.ToString("dd-MM-yyyy H:mm:ss", CultureInfo.InvariantCulture));
-					event2.PutString("item_name", "FloatingButton-Serch-" + position);
-					event2.PutString("content_type", "FloatingButton-Search");
-					var strEvent2 = "FloatingButton-Search";
-					_context?.FirebaseAnalytics.LogEvent(strEvent2, event2);
+					var eventParams = new Bundle();
+					eventParams.PutString("item_id", DateTime.Now.ToString("dd-MM-yyyy H:mm:ss", CultureInfo.InvariantCulture));
+					eventParams.PutString("item_name", "FloatingButton-Serch-" + position);
+					eventParams.PutString("content_type", "FloatingButton-Search");
+					_context?.FirebaseAnalytics.LogEvent("FloatingButton-Search", eventParams);
 				};
 
 				fabAirballoon.Click += (o, e) =>
@@ -317,12 +315,11 @@ namespace zeusWeather
 					dialogFrag.Show(ft, "dialog fragment");
 
 					//Firebase analytics
-					var event2 = new Bundle();
-					event2.PutString("item_id",DateTime.Now.ToString("dd-MM-yyyy H:mm:ss", CultureInfo.InvariantCulture));
-					event2.PutString("item_name", "FloatingButton-Chart-" + position);
-					event2.PutString("content_type", "FloatingButton-Chart");
-					var strEvent2 = "FloatingButton-Chart";
-					_context.FirebaseAnalytics.LogEvent(strEvent2, event2);
+					var eventParams = new Bundle();
+					eventParams.PutString("item_id",DateTime.Now.ToString("dd-MM-yyyy H:mm:ss", CultureInfo.InvariantCulture));
+					eventParams.PutString("item_name", "FloatingButton-Chart-" + position);
+					eventParams.PutString("content_type", "FloatingButton-Chart");
+					_context.FirebaseAnalytics.LogEvent("FloatingButton-Chart", eventParams);
 
 				};
 
@@ -514,27 +511,27 @@ namespace zeusWeather
 
 				if (position == 0)
 				{
-					SetBackgrout(v, _correntWether.condition.code.ToString());
+					SetBackground(v, _currentWeather.condition.code.ToString());
 					//first day only 
-					text.Text = _correntWether.condition.text;
+					text.Text = _currentWeather.condition.text;
 
-					var strs = _correntWether.condition.icon.Split('/');
+					var strs = _currentWeather.condition.icon.Split('/');
 
-					var newit = strs[5].Trim();
+					var drawableName = strs[5].Trim();
 
-					var uri = new Uri(_correntWether.condition.icon);
+					var uri = new Uri(_currentWeather.condition.icon);
 
 					if (uri.IsFile)
 					{
-						newit += Path.GetFileNameWithoutExtension(uri.LocalPath);
+						drawableName += Path.GetFileNameWithoutExtension(uri.LocalPath);
 					}
 
-					var resID = (int)(typeof(Resource.Drawable).GetField(newit).GetValue(null));
+					var resID = (int)(typeof(Resource.Drawable).GetField(drawableName).GetValue(null));
 
 					thumbnail.SetImageResource(resID);
 
 					rainPrecetionPossibl.Text = GetRainPossibility(_forecast[position]) + " %";
-					var datetime = DateTime.ParseExact(_correntWether.last_updated, "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture);
+					var datetime = DateTime.ParseExact(_currentWeather.last_updated, "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture);
 
 					if (Convert.ToInt32(_forecast[position].day.uv) < 45)
 					{
@@ -548,20 +545,20 @@ namespace zeusWeather
 						}
 					}
 
-					city.Text = _loactionName;
+					city.Text = _locationName;
 
 					if (_celsius)
 					{
-						forecastday.Text = Convert.ToInt32(_correntWether.temp_c) + "°";
-						maxtemp.Text = _context.Resources.GetString(Resource.String.feelslike) + Convert.ToInt32(_correntWether.feelslike_c) + "°";
+						forecastday.Text = Convert.ToInt32(_currentWeather.temp_c) + "°";
+						maxtemp.Text = _context.Resources.GetString(Resource.String.feelslike) + Convert.ToInt32(_currentWeather.feelslike_c) + "°";
 					}
 					else
 					{
-						forecastday.Text = Convert.ToInt32(_correntWether.temp_f) + "℉";
-						maxtemp.Text = _context.Resources.GetString(Resource.String.feelslike) + Convert.ToInt32(_correntWether.feelslike_f) + "℉";
+						forecastday.Text = Convert.ToInt32(_currentWeather.temp_f) + "℉";
+						maxtemp.Text = _context.Resources.GetString(Resource.String.feelslike) + Convert.ToInt32(_currentWeather.feelslike_f) + "℉";
 					}
 
-					humidity.Text = _correntWether.humidity + " %";
+					humidity.Text = _currentWeather.humidity + " %";
 
 
 					_context.animationTaskListHumAir[position] = new Task(async () =>
@@ -569,12 +566,12 @@ namespace zeusWeather
 
 															  if (_context != null)
 															  {
-																  _context.RunOnUiThread(new Action(async () =>
+																  _context.RunOnUiThread(async () =>
 																  {
 
 																	  var polarChartHumidityView = new Microcharts.DonutChart
 																	  {
-																		  Entries = await SetHumidityChart(_correntWether.humidity),
+																		  Entries = await SetHumidityChart(_currentWeather.humidity),
 																		  LabelTextSize = TextSizeChart,
 																		  LabelColor = SkiaSharp.SKColor.Parse("#ffffff"),
 																		  BackgroundColor = new SkiaSharp.SKColor(0x0106000D),
@@ -587,9 +584,9 @@ namespace zeusWeather
 																	  myview.Chart = polarChartHumidityView;
 																	  myview.Rotation = 180;
 
-																  }));
+																  });
 
-																  _context.RunOnUiThread(new Action(async () =>
+																  _context.RunOnUiThread(async () =>
 																  {
 																	  if (_airQuality != null)
 																	  {
@@ -613,7 +610,7 @@ namespace zeusWeather
 																		  myview.Chart = polarChartAirView;
 																		  myview.Rotation = 180;
 																	  }
-																  }));
+																  });
 
 															  }
 														  });
@@ -626,29 +623,29 @@ namespace zeusWeather
 
 				if (_kilometers)
 				{
-					maxwind.Text = Convert.ToInt32(_correntWether.wind_kph) + _context.Resources.GetString(Resource.String.Kilometers);
+					maxwind.Text = Convert.ToInt32(_currentWeather.wind_kph) + _context.Resources.GetString(Resource.String.Kilometers);
 				}
 				else
 				{
-					maxwind.Text = Convert.ToInt32(_correntWether.wind_mph) + _context.Resources.GetString(Resource.String.Miles);
+					maxwind.Text = Convert.ToInt32(_currentWeather.wind_mph) + _context.Resources.GetString(Resource.String.Miles);
 				}
 
-				maxwind.SetTextColor(Android.Graphics.Color.ParseColor(ColorWind(Convert.ToInt32(_correntWether.wind_kph))));
+				maxwind.SetTextColor(Android.Graphics.Color.ParseColor(ColorWind(Convert.ToInt32(_currentWeather.wind_kph))));
 
 				using (var sliderWind = v.FindViewById<LinearLayout>(Resource.Id.sliderWind))
 				{
 					if (sliderWind != null)
 					{
-						sliderWind.Background = ColorWindLayout(Convert.ToInt32(_correntWether.wind_kph));
+						sliderWind.Background = ColorWindLayout(Convert.ToInt32(_currentWeather.wind_kph));
 					}
 				}
 
 
 
-				windDir.Text = _correntWether.wind_dir;
+				windDir.Text = _currentWeather.wind_dir;
 
-				var shouldGoOn = true;
-				var shouldGoOn2 = true;
+				var showSunrise = true;
+				var showSunset = true;
 
 				if (_forecast[0].hour != null)
 				{
@@ -665,13 +662,13 @@ namespace zeusWeather
 							var sunset = DateTime.ParseExact(_forecast[position].astro.sunset, "hh:mm tt",
 															 CultureInfo.InvariantCulture);
 
-							var datadiffRisone = (hourdatetime.TimeOfDay - sunrise.TimeOfDay).TotalMinutes;
-							var datadiffSetet = (hourdatetime.TimeOfDay - sunset.TimeOfDay).TotalMinutes;
+							var minutesAfterSunrise = (hourdatetime.TimeOfDay - sunrise.TimeOfDay).TotalMinutes;
+							var minutesAfterSunset = (hourdatetime.TimeOfDay - sunset.TimeOfDay).TotalMinutes;
 
-							if (datadiffSetet > 0 && datadiffSetet < 60 && shouldGoOn2)
+							if (minutesAfterSunset > 0 && minutesAfterSunset < 60 && showSunset)
 							{
 
-								shouldGoOn2 = false;
+								showSunset = false;
 								if (TimeFormat)
 								{
 									friend.Tempretur = sunset.ToString("HH:mm");
@@ -690,9 +687,9 @@ namespace zeusWeather
 								friends.Add(friend);
 								i--;
 							}
-							else if (datadiffRisone > 0 && datadiffRisone < 60 && shouldGoOn)
+							else if (minutesAfterSunrise > 0 && minutesAfterSunrise < 60 && showSunrise)
 							{
-								shouldGoOn = false;
+								showSunrise = false;
 								if (TimeFormat)
 								{
 									friend.Tempretur = sunrise.ToString("HH:mm");
@@ -764,22 +761,22 @@ namespace zeusWeather
 				}
 				else
 				{
-					SetBackgrout(v, _forecast[position].day.condition.code.ToString());
+					SetBackground(v, _forecast[position].day.condition.code.ToString());
 
 					text.Text = _forecast[position].day.condition.text;
 
 					var strs = _forecast[position].day.condition.icon.Split('/');
 
-					var newit = strs[5].Trim();
+					var drawableName = strs[5].Trim();
 
 					var uri = new Uri(_forecast[position].day.condition.icon);
 
 					if (uri.IsFile)
 					{
-						newit += Path.GetFileNameWithoutExtension(uri.LocalPath);
+						drawableName += Path.GetFileNameWithoutExtension(uri.LocalPath);
 					}
 
-					var resID = (int)typeof(Resource.Drawable).GetField(newit).GetValue(null);
+					var resID = (int)typeof(Resource.Drawable).GetField(drawableName).GetValue(null);
 
 					thumbnail.SetImageResource(resID);
 
@@ -812,7 +809,7 @@ namespace zeusWeather
 
 					_context.animationTaskListHumAir[position] = new Task(() =>
 																		  {
-																			  _context.RunOnUiThread(new Action(async () =>
+																			  _context.RunOnUiThread(async () =>
 																			  {
 
 																				  var polarChartHumidityView = new Microcharts.DonutChart
@@ -831,9 +828,9 @@ namespace zeusWeather
 																				  myview.Chart = polarChartHumidityView;
 																				  myview.Rotation = 180;
 
-																			  }));
+																			  });
 																		  });
-					city.Text = _loactionName;
+					city.Text = _locationName;
 
 					windDir.Text = "";
 					if (_celsius)
@@ -877,8 +874,8 @@ namespace zeusWeather
 					var sunset = DateTime.ParseExact(_forecast[position].astro.sunset, "hh:mm tt",
 													 CultureInfo.InvariantCulture);
 
-					var shouldGoOn = true;
-					var shouldGoOn2 = true;
+					var showSunrise = true;
+					var showSunset = true;
 
 					if (_forecast[position].hour != null)
 					{
@@ -888,13 +885,13 @@ namespace zeusWeather
 
 							var hourdatetime = DateTime.ParseExact(_forecast[position].hour[i].time, "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture);
 
-							var datadiffRisone = (hourdatetime.TimeOfDay - sunrise.TimeOfDay).TotalMinutes;
-							var datadiffSetet = (hourdatetime.TimeOfDay - sunset.TimeOfDay).TotalMinutes;
+							var minutesAfterSunrise = (hourdatetime.TimeOfDay - sunrise.TimeOfDay).TotalMinutes;
+							var minutesAfterSunset = (hourdatetime.TimeOfDay - sunset.TimeOfDay).TotalMinutes;
 
-							if (datadiffSetet > 0 && datadiffSetet < 120 && shouldGoOn2)
+							if (minutesAfterSunset > 0 && minutesAfterSunset < 120 && showSunset)
 							{
 
-								shouldGoOn2 = false;
+								showSunset = false;
 								if (TimeFormat)
 								{
 									friend.Tempretur = sunset.ToString("HH:mm");
@@ -912,10 +909,10 @@ namespace zeusWeather
 								i--;
 							}
 							else
-							if (datadiffRisone > 0 && datadiffRisone < 120 && shouldGoOn)
+							if (minutesAfterSunrise > 0 && minutesAfterSunrise < 120 && showSunrise)
 							{
 
-								shouldGoOn = false;
+								showSunrise = false;
 								if (TimeFormat)
 								{
 									friend.Tempretur = sunrise.ToString("HH:mm");
@@ -1022,7 +1019,7 @@ namespace zeusWeather
 
 			}
 
-			public void SetBackgroud(View view, string code)
+			public void SetBackground(View view, string code)
 			{
 				try
 				{
@@ -1030,9 +1027,9 @@ namespace zeusWeather
 					{
 						case "1000":
 
-							var soumth = new Random().Next(1, 4);
+							var sunny = new Random().Next(1, 4);
 
-							switch (soumth)
+							switch (sunny)
 							{
 								case 1:
 									view.SetBackgroundResource(Resource.Drawable.sunny1);
@@ -1121,38 +1118,33 @@ namespace zeusWeather
 				catch (System.Exception)
 				{
 					System.GC.Collect();
-					SetBackgrout(view, code);
+					SetBackground(view, code);
 				}
 			}
 
-			public void SetBackgrout(View view, string code)
+			public Android.Graphics.Drawables.Drawable ColorUvlightLayout(int uv)
 			{
-				SetBackgroud(view, code);
-			}
-
-			public Android.Graphics.Drawables.Drawable ColorUvlightLayout(int celsius)
-			{
-				if (celsius >= 0 && celsius <= 3 && _context != null)
+				if (uv >= 0 && uv <= 3 && _context != null)
 				{
 					return _context.GetDrawable(Resource.Drawable.backgourdUvImportant2);
 				}
 
-				if (celsius > 3 && celsius <= 6)
+				if (uv > 3 && uv <= 6)
 				{
 					return _context.GetDrawable(Resource.Drawable.backgourdUvModerate2);
 				}
 
-				if (celsius > 6 && celsius <= 8)
+				if (uv > 6 && uv <= 8)
 				{
 					return _context.GetDrawable(Resource.Drawable.backgourdUvHigh2);
 				}
 
-				if (celsius > 8 && celsius <= 11)
+				if (uv > 8 && uv <= 11)
 				{
 					return _context.GetDrawable(Resource.Drawable.backgourdUvVeryHigh2);
 				}
 
-				if (celsius > 11)
+				if (uv > 11)
 				{
 					return _context.GetDrawable(Resource.Drawable.backgourdUvExtreme2);
 				}
@@ -1160,87 +1152,87 @@ namespace zeusWeather
 
 			}
 
-			public string ColorUvlight(int celsius)
+			public string ColorUvlight(int uv)
 			{
-				if (celsius >= 0 && celsius <= 3)
+				if (uv >= 0 && uv <= 3)
 				{
 					return _context.Resources.GetString(Resource.Color.UvLight_Owal);
 				}
 
-				if (celsius > 3 && celsius <= 6)
+				if (uv > 3 && uv <= 6)
 				{
 					return _context.Resources.GetString(Resource.Color.UvLight_ModerateL);
 				}
 
-				if (celsius > 6 && celsius <= 8)
+				if (uv > 6 && uv <= 8)
 				{
 					return _context.Resources.GetString(Resource.Color.UvLight_highL);
 				}
 
-				if (celsius > 8 && celsius <= 11)
+				if (uv > 8 && uv <= 11)
 				{
 					return _context.Resources.GetString(Resource.Color.UvLight_Veryhigh);
 				}
 
-				if (celsius > 11)
+				if (uv > 11)
 				{
 					return _context.Resources.GetString(Resource.Color.Uvexteme);
 				}
 				return "#000000";
 			}
 
-			public string ColorUvdark(int celsius)
+			public string ColorUvdark(int uv)
 			{
-				if (celsius >= 0 && celsius <= 3)
+				if (uv >= 0 && uv <= 3)
 				{
 					return _context.Resources.GetString(Resource.Color.UvDark_Important);
 				}
 
-				if (celsius > 3 && celsius <= 6)
+				if (uv > 3 && uv <= 6)
 				{
 					return _context.Resources.GetString(Resource.Color.UvDark_Moderate);
 				}
 
-				if (celsius > 6 && celsius <= 8)
+				if (uv > 6 && uv <= 8)
 				{
 					return _context.Resources.GetString(Resource.Color.Uvhigh);
 				}
 
-				if (celsius > 8 && celsius <= 11)
+				if (uv > 8 && uv <= 11)
 				{
 					return _context.Resources.GetString(Resource.Color.UvDark_Veryhigh);
 				}
 
-				if (celsius > 11)
+				if (uv > 11)
 				{
 					return _context.Resources.GetString(Resource.Color.UvDark_exteme);
 				}
 				return "#000000";
 			}
 
-			public string UV_Level(int celsius)
+			public string UV_Level(int uv)
 			{
-				if (celsius >= 0 && celsius <= 3)
+				if (uv >= 0 && uv <= 3)
 				{
 					return _context.Resources.GetString(Resource.String.impotant);
 				}
 
-				if (celsius > 3 && celsius <= 6)
+				if (uv > 3 && uv <= 6)
 				{
 					return _context.Resources.GetString(Resource.String.moderate);
 				}
 
-				if (celsius > 6 && celsius <= 8)
+				if (uv > 6 && uv <= 8)
 				{
 					return _context.Resources.GetString(Resource.String.high);
 				}
 
-				if (celsius > 8 && celsius <= 11)
+				if (uv > 8 && uv <= 11)
 				{
 					return _context.Resources.GetString(Resource.String.veryHigh);
 				}
 
-				if (celsius > 11)
+				if (uv > 11)
 				{
 					return _context.Resources.GetString(Resource.String.extreme);
 				}
@@ -1312,29 +1304,29 @@ namespace zeusWeather
 				return "#006CA9";
 			}
 
-			public Android.Graphics.Drawables.Drawable ColorWindLayout(int celsius)
+			public Android.Graphics.Drawables.Drawable ColorWindLayout(int wind)
 			{
-				if (celsius >= 0 && celsius <= 20)
+				if (wind >= 0 && wind <= 20)
 				{
 					return _context.GetDrawable(Resource.Drawable.backgourdUvImportant2);
 				}
 
-				if (celsius > 20 && celsius <= 30)
+				if (wind > 20 && wind <= 30)
 				{
 					return _context.GetDrawable(Resource.Drawable.backgourdUvModerate2);
 				}
 
-				if (celsius > 30 && celsius <= 50)
+				if (wind > 30 && wind <= 50)
 				{
 					return _context.GetDrawable(Resource.Drawable.backgourdUvHigh2);
 				}
 
-				if (celsius > 50 && celsius <= 80)
+				if (wind > 50 && wind <= 80)
 				{
 					return _context.GetDrawable(Resource.Drawable.backgourdUvVeryHigh2);
 				}
 
-				if (celsius > 80)
+				if (wind > 80)
 				{
 					return _context.GetDrawable(Resource.Drawable.backgourdUvExtreme2);
 				}
@@ -1391,13 +1383,13 @@ namespace zeusWeather
 					}
 					var hourText = date.ToString(TimeFormat ? "H:mm" : "h tt", currentCulture);
 
-					if (DateTime.Compare(DateTime.ParseExact(_correntWether.last_updated, "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture), date) < 0)
+					if (DateTime.Compare(DateTime.ParseExact(_currentWeather.last_updated, "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture), date) < 0)
 					{
 
 						if (celsius)
 						{
 							var valueLabel = Convert.ToInt32(forecast.hour[i].temp_c);
-							var myEn = new Microcharts.Entry((float)Convert.ToInt32(forecast.hour[i].temp_c))
+							var myEn = new Microcharts.Entry(Convert.ToInt32(forecast.hour[i].temp_c))
 							{
 								Label = hourText,
 								ValueLabel = valueLabel + "°",
@@ -1409,7 +1401,7 @@ namespace zeusWeather
 						else
 						{
 							var valueLabel = Convert.ToInt32(forecast.hour[i].temp_f);
-							var myEn = new Microcharts.Entry((float)Convert.ToInt32(forecast.hour[i].temp_f))
+							var myEn = new Microcharts.Entry(Convert.ToInt32(forecast.hour[i].temp_f))
 							{
 								Label = hourText,
 								ValueLabel = valueLabel + "℉",
@@ -1455,11 +1447,11 @@ namespace zeusWeather
 					}
 					var hourText = date.ToString(TimeFormat ? "H:mm" : "h tt", currentCulture);
 
-					if (DateTime.Compare(DateTime.ParseExact(_correntWether.last_updated, "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture), date) < 0)
+					if (DateTime.Compare(DateTime.ParseExact(_currentWeather.last_updated, "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture), date) < 0)
 					{
 						if (kilometers)
 						{
-							var myEn = new Microcharts.Entry((float)Convert.ToInt32(forecast.hour[i].wind_kph))
+							var myEn = new Microcharts.Entry(Convert.ToInt32(forecast.hour[i].wind_kph))
 							{
 								Label = hourText,
 								ValueLabel = Convert.ToInt32(forecast.hour[i].wind_kph).ToString(),
@@ -1470,7 +1462,7 @@ namespace zeusWeather
 
 						else
 						{
-							var myEn = new Microcharts.Entry((float)Convert.ToInt32(forecast.hour[i].wind_mph))
+							var myEn = new Microcharts.Entry(Convert.ToInt32(forecast.hour[i].wind_mph))
 							{
 								Label = hourText,
 								ValueLabel = Convert.ToInt32(forecast.hour[i].wind_mph).ToString(),
@@ -1504,7 +1496,7 @@ namespace zeusWeather
 						date = DateTime.ParseExact(forecast.hour[i].time, "yyyy-MM-dd HH:mm", new CultureInfo("en-US", false));
 					}
 
-					if (DateTime.Compare(DateTime.ParseExact(_correntWether.last_updated, "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture), date) < 0)
+					if (DateTime.Compare(DateTime.ParseExact(_currentWeather.last_updated, "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture), date) < 0)
 					{
 						var color = "#BBEEEE";
 						if (forecast.hour[i].will_it_rain == 1)
@@ -1512,7 +1504,7 @@ namespace zeusWeather
 							color = "#b2b2ff";
 						}
 
-						var myEn = new Microcharts.Entry((float)forecast.hour[i].chance_of_rain)
+						var myEn = new Microcharts.Entry(forecast.hour[i].chance_of_rain)
 						{
 							Label = " ",
 							ValueLabel = forecast.hour[i].chance_of_rain + " %",
@@ -1554,7 +1546,7 @@ namespace zeusWeather
 						currentCulture = new CultureInfo("en-US", false);
 					}
 
-					var dat = DateTime.Compare(DateTime.ParseExact(_correntWether.last_updated, "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture), hourdatetime);
+					var dat = DateTime.Compare(DateTime.ParseExact(_currentWeather.last_updated, "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture), hourdatetime);
 
 
 					var time = hourdatetime.ToString(TimeFormat ? "H:mm" : "h tt", currentCulture);
@@ -1608,7 +1600,7 @@ namespace zeusWeather
 						currentCulture = new CultureInfo("en-US", false);
 					}
 
-					var dat = DateTime.Compare(DateTime.ParseExact(_correntWether.last_updated, "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture), hourdatetime);
+					var dat = DateTime.Compare(DateTime.ParseExact(_currentWeather.last_updated, "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture), hourdatetime);
 
 
 					var time = hourdatetime.ToString(TimeFormat ? "H:mm" : "h tt", currentCulture);
@@ -1620,7 +1612,7 @@ namespace zeusWeather
 							color = "#ffffff";
 						}
 
-						var myEn = new Microcharts.Entry((float)forecast.hour[i].chance_of_snow)
+						var myEn = new Microcharts.Entry(forecast.hour[i].chance_of_snow)
 						{
 							Label = time,
 							ValueLabel = forecast.hour[i].chance_of_snow + " %",
@@ -1657,11 +1649,11 @@ namespace zeusWeather
 
 				return new[]
 				{
-					new Microcharts.Entry((float) humidity)
+					new Microcharts.Entry(humidity)
 					{
 						Color = SkiaSharp.SKColor.Parse(polarColor)
 					},
-					new Microcharts.Entry((float) (100 - humidity))
+					new Microcharts.Entry(100 - humidity)
 					{
 						Color = SkiaSharp.SKColor.Parse("#40ededed")
 					}
