@@ -69,7 +69,7 @@ namespace zeusWeather
             var localeCulture = CultureInfo.CurrentCulture;
 
             bool isRainExist = false, isSnowExist = false;
-            int countLength = 0, r = 0;
+            int countLength = 0, entryIndex = 0;
             for (int i = 0; i < _forecastDay.hour.Count; i += 2)
             {
                 countLength += 1;
@@ -115,7 +115,7 @@ namespace zeusWeather
                         ValueLabel = Convert.ToInt32(_forecastDay.hour[i].wind_kph).ToString(),
                         Color = SKColor.Parse(ColorWind(Convert.ToInt32(_forecastDay.hour[i].wind_kph)))
                     };
-                    entriesWindKph[r] = entryWindKph;
+                    entriesWindKph[entryIndex] = entryWindKph;
 
                     Entry entryVisKm = new Entry(Convert.ToInt32(_forecastDay.hour[i].vis_km))
                     {
@@ -123,7 +123,7 @@ namespace zeusWeather
                         ValueLabel = Convert.ToInt32(_forecastDay.hour[i].vis_km).ToString(),
                         Color = SKColor.Parse("#ffffff")
                     };
-                    entriesVisKm[r] = entryVisKm;
+                    entriesVisKm[entryIndex] = entryVisKm;
                 }
                 else
                 {
@@ -133,7 +133,7 @@ namespace zeusWeather
                         ValueLabel = Convert.ToInt32(_forecastDay.hour[i].wind_mph).ToString(),
                         Color = SKColor.Parse(ColorWind(Convert.ToInt32(_forecastDay.hour[i].wind_kph)))
                     };
-                    entriesWindKph[r] = entryWindKph;
+                    entriesWindKph[entryIndex] = entryWindKph;
 
                     Entry entryVisKm = new Entry(Convert.ToInt32(_forecastDay.hour[i].vis_miles))
                     {
@@ -141,32 +141,32 @@ namespace zeusWeather
                         ValueLabel = Convert.ToInt32(_forecastDay.hour[i].vis_miles).ToString(),
                         Color = SKColor.Parse("#ffffff")
                     };
-                    entriesVisKm[r] = entryVisKm;
+                    entriesVisKm[entryIndex] = entryVisKm;
                 }
 
                 if (tempC)
                 {
                     var tempVal = Convert.ToInt32(_forecastDay.hour[i].temp_c);
 
-                    Entry entryTemp = new Entry((float)Convert.ToInt32(_forecastDay.hour[i].temp_c))
+                    Entry entryTemp = new Entry(Convert.ToInt32(_forecastDay.hour[i].temp_c))
                     {
                         Label = timeS,
                         ValueLabel = tempVal + "°",
                         Color = SKColor.Parse(ColorTemperature(Convert.ToInt32(_forecastDay.hour[i].temp_c)))
                     };
-                    entriesTemp[r] = entryTemp;
+                    entriesTemp[entryIndex] = entryTemp;
                 }
                 else
                 {
                     var tempVal = Convert.ToInt32(_forecastDay.hour[i].temp_f);
 
-                    Entry entryTemp = new Entry((float)Convert.ToInt32(_forecastDay.hour[i].temp_f))
+                    Entry entryTemp = new Entry(Convert.ToInt32(_forecastDay.hour[i].temp_f))
                     {
                         Label = timeS,
                         ValueLabel = tempVal + "℉",
                         Color = SKColor.Parse(ColorTemperature((tempVal - 32) * 5 / 9))
                     };
-                    entriesTemp[r] = entryTemp;
+                    entriesTemp[entryIndex] = entryTemp;
                 }
 
                 if (_forecastDay.hour[i].will_it_rain == 1)
@@ -179,7 +179,7 @@ namespace zeusWeather
                     ValueLabel = _forecastDay.hour[i].chance_of_rain + " %",
                     Color = SKColor.Parse("#BBEEEE")
                 };
-                entriesRain[r] = entryRain;
+                entriesRain[entryIndex] = entryRain;
 
                 var colorSnow = "#BBEEEE";
                 if (_forecastDay.hour[i].will_it_snow == 1)
@@ -193,7 +193,7 @@ namespace zeusWeather
                     ValueLabel = _forecastDay.hour[i].chance_of_snow + " %",
                     Color = SKColor.Parse(colorSnow)
                 };
-                entriesSnow[r] = entrySnow;
+                entriesSnow[entryIndex] = entrySnow;
 
                 var entryPrecip = new Entry((float)_forecastDay.hour[i].precip_mm)
                 {
@@ -201,9 +201,9 @@ namespace zeusWeather
                     ValueLabel = ((float)_forecastDay.hour[i].precip_mm).ToString(CultureInfo.InvariantCulture),
                     Color = SKColor.Parse("#bfc9d3")
                 };
-                entriesPrecip[r] = entryPrecip;
+                entriesPrecip[entryIndex] = entryPrecip;
 
-                r += 1;
+                entryIndex += 1;
             }
 
             var chartTemp = new LineChart()
@@ -334,25 +334,25 @@ namespace zeusWeather
             }
         }
 
-        public string ColorWind(int celsius)
+        public string ColorWind(int wind)
         {
-            if (celsius > 0 && celsius <= 20)
+            if (wind > 0 && wind <= 20)
             {
                 return "#6666ff"; //'Blue';
             }
-            else if (celsius > 20 && celsius <= 30)
+            else if (wind > 20 && wind <= 30)
             {
                 return "#65D5DD"; //'LightBlue';
             }
-            else if (celsius > 30 && celsius <= 50)
+            else if (wind > 30 && wind <= 50)
             {
                 return "#FFBF86"; //'#FFBF86';
             }
-            else if (celsius > 50 && celsius <= 80)
+            else if (wind > 50 && wind <= 80)
             {
                 return "#E52B50"; //'Amaranth';
             }
-            else if (celsius > 80)
+            else if (wind > 80)
             {
                 return "#FF0000"; //'Red';
             }

@@ -40,39 +40,39 @@ namespace zeusWeather
             base.OnCreateView(inflater, container, savedInstanceState);
             _view = inflater.Inflate(Resource.Layout.NotificationDialog, container, false);
 
-            var ButtonMyOkDither = _view.FindViewById<Button>(Resource.Id.CancelButton);
-            ButtonMyOkDither.Click += CancelButton_Click;
+            var cancelButton = _view.FindViewById<Button>(Resource.Id.CancelButton);
+            cancelButton.Click += CancelButton_Click;
 
             var seekBarTempH = _view.FindViewById<SeekBar>(Resource.Id.notificationHTempSeekBar);
-            var _textTempH = _view.FindViewById<TextView>(Resource.Id.notificationHTempTxt);
+            var textTempH = _view.FindViewById<TextView>(Resource.Id.notificationHTempTxt);
 
             var seekBarTempMin = _view.FindViewById<SeekBar>(Resource.Id.notificationLTempSeekBar);
-            var _textTempLmin = _view.FindViewById<TextView>(Resource.Id.notificationLTempTxt);
+            var textTempMin = _view.FindViewById<TextView>(Resource.Id.notificationLTempTxt);
 
             var celsius = _prefs.GetBoolean("celsius_Settings", true);
             var kilometers = _prefs.GetBoolean("kilometers_Settings", true);
 
             var seekBarWindPower = _view.FindViewById<SeekBar>(Resource.Id.notificationWindPowerSeekBar);
-            var _textWindPower = _view.FindViewById<TextView>(Resource.Id.notificationWindPowerTxt);
+            var textWindPower = _view.FindViewById<TextView>(Resource.Id.notificationWindPowerTxt);
 
             if (celsius)
             {
-                _textTempH.Text = _prefs.GetInt("notification_H_Tempr", 35) + "°";
-                _textTempLmin.Text = _prefs.GetInt("notification_L_Tempr", -1) + "°";
+                textTempH.Text = _prefs.GetInt("notification_H_Tempr", 35) + "°";
+                textTempMin.Text = _prefs.GetInt("notification_L_Tempr", -1) + "°";
             }
             else
             {
-                _textTempH.Text = Convert.ToInt32((_prefs.GetInt("notification_H_Tempr", 35) * 9) / 5 + 32) + ("℉");
-                _textTempLmin.Text = Convert.ToInt32((_prefs.GetInt("notification_L_Tempr", -1) * 9) / 5 + 32) + ("℉");
+                textTempH.Text = (_prefs.GetInt("notification_H_Tempr", 35) * 9 / 5 + 32) + "℉";
+                textTempMin.Text = (_prefs.GetInt("notification_L_Tempr", -1) * 9 / 5 + 32) + "℉";
             }
 
             if (kilometers)
             {
-                _textWindPower.Text = _prefs.GetInt("notification_Wind_Speed", 80).ToString() + _mContextActivity.Resources.GetString(Resource.String.kilometers_hour);
+                textWindPower.Text = _prefs.GetInt("notification_Wind_Speed", 80).ToString() + _mContextActivity.Resources.GetString(Resource.String.kilometers_hour);
             }
             else
             {
-                _textWindPower.Text = Convert.ToInt32((_prefs.GetInt("notification_Wind_Speed", 80) * 0.62)).ToString() + _mContextActivity.Resources.GetString(Resource.String.miles_hour);
+                textWindPower.Text = Convert.ToInt32((_prefs.GetInt("notification_Wind_Speed", 80) * 0.62)).ToString() + _mContextActivity.Resources.GetString(Resource.String.miles_hour);
             }
             //get from the settings
             seekBarTempH.Progress = _prefs.GetInt("notification_H_Tempr", 35);
@@ -85,15 +85,15 @@ namespace zeusWeather
                 {
                     if (celsius)
                     {
-                        _textTempH.Text = e.Progress + "°";
+                        textTempH.Text = e.Progress + "°";
                     }
                     else
                     {
-                        _textTempH.Text = Convert.ToInt32((e.Progress * 9) / 5 + 32) + ("℉");
+                        textTempH.Text = (e.Progress * 9 / 5 + 32) + "℉";
 
                     }
 
-                    _prefs.Edit().PutInt("notification_H_Tempr", Convert.ToInt32(e.Progress)).Commit();
+                    _prefs.Edit().PutInt("notification_H_Tempr", e.Progress).Commit();
                 }
             };
 
@@ -104,15 +104,15 @@ namespace zeusWeather
                 {
                     if (celsius)
                     {
-                        _textTempLmin.Text = (Convert.ToInt32(e.Progress) - 40) + "°";
+                        textTempMin.Text = (e.Progress - 40) + "°";
                     }
                     else
                     {
-                        _textTempLmin.Text = (Convert.ToInt32((Convert.ToInt32(e.Progress) - 40) * 9) / 5 + 32) + ("℉");
+                        textTempMin.Text = ((e.Progress - 40) * 9 / 5 + 32) + "℉";
 
                     }
 
-                    _prefs.Edit().PutInt("notification_L_Tempr", Convert.ToInt32(e.Progress) - 40).Commit();
+                    _prefs.Edit().PutInt("notification_L_Tempr", e.Progress - 40).Commit();
                 }
             };
 
@@ -122,14 +122,14 @@ namespace zeusWeather
                 {
                     if (kilometers)
                     {
-                        _textWindPower.Text = e.Progress + _mContextActivity.Resources.GetString(Resource.String.kilometers_hour);
+                        textWindPower.Text = e.Progress + _mContextActivity.Resources.GetString(Resource.String.kilometers_hour);
                     }
                     else
                     {
-                        _textWindPower.Text = Convert.ToInt32(e.Progress * 0.62) + _mContextActivity.Resources.GetString(Resource.String.miles_hour);
+                        textWindPower.Text = Convert.ToInt32(e.Progress * 0.62) + _mContextActivity.Resources.GetString(Resource.String.miles_hour);
                     }
 
-                    _prefs.Edit().PutInt("notification_Wind_Speed", Convert.ToInt32(e.Progress)).Commit();
+                    _prefs.Edit().PutInt("notification_Wind_Speed", e.Progress).Commit();
                 }
             };
 
@@ -205,7 +205,7 @@ namespace zeusWeather
                 CultureInfo.InvariantCulture);
           
             var fragment = new TimePickerFragment(
-                this._mContextActivity,
+                _mContextActivity,
                 Convert.ToInt32(timeDateNotification.ToString("HH")),
                 Convert.ToInt32(timeDateNotification.ToString("mm")), this);
 
@@ -215,15 +215,15 @@ namespace zeusWeather
 
         public void OnTimeSet(TimePicker view, int hourOfDay, int minute)
         {
-            var _timeNotifyDate = DateTime.ParseExact(hourOfDay + ":" + minute,
+            var timeNotifyDate = DateTime.ParseExact(hourOfDay + ":" + minute,
                 "H:m", CultureInfo.InvariantCulture);
 
             var pref = PreferenceManager.GetDefaultSharedPreferences(_mContextActivity);
 
-            pref.Edit().PutString("notification_Time", _timeNotifyDate.ToString("H:m")).Commit();
+            pref.Edit().PutString("notification_Time", timeNotifyDate.ToString("H:m")).Commit();
 
             var timeView = _view.FindViewById<Button>(Resource.Id.TimerPickerbutton);
-            timeView.Text = _timeNotifyDate.ToString(pref.GetBoolean("T24Clock_Settings", true)
+            timeView.Text = timeNotifyDate.ToString(pref.GetBoolean("T24Clock_Settings", true)
                 ? "HH:mm"
                 : "hh:mm tt");
         }
