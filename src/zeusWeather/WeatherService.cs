@@ -24,13 +24,13 @@ namespace zeusWeather
     {
         const int NotificationId = 9000;
 
-        bool _reDalyNotification = true;
+        bool _reDailyNotification = true;
 
         bool _loopsRunning;
 
         System.Threading.Timer _dailyTimer;
 
-        int _hour, _minet, _widgetUpdate;
+        int _hour, _minute, _widgetUpdate;
 
 
         public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
@@ -46,13 +46,13 @@ namespace zeusWeather
 
             var prefs = PreferenceManager.GetDefaultSharedPreferences(context);
 
-            DateTime ddd = DateTime.ParseExact(prefs.GetString("notification_Time", "8:00"),
+            DateTime notificationTime = DateTime.ParseExact(prefs.GetString("notification_Time", "8:00"),
                                             "H:m", CultureInfo.InvariantCulture);
 
-            _hour = Convert.ToInt32(ddd.ToString("HH", CultureInfo.InvariantCulture));
-            _minet = Convert.ToInt32(ddd.ToString("mm", CultureInfo.InvariantCulture));
+            _hour = Convert.ToInt32(notificationTime.ToString("HH", CultureInfo.InvariantCulture));
+            _minute = Convert.ToInt32(notificationTime.ToString("mm", CultureInfo.InvariantCulture));
             if (prefs.GetBoolean("notification_Time_State", true))
-                SetUpTimer(new TimeSpan(_hour, _minet, 0));
+                SetUpTimer(new TimeSpan(_hour, _minute, 0));
 
             if (_loopsRunning)
                 return StartCommandResult.Sticky;
@@ -80,19 +80,19 @@ namespace zeusWeather
             {
                 while (true)
                 {
-                    ddd = DateTime.ParseExact(prefs.GetString("notification_Time", "8:00"),
+                    notificationTime = DateTime.ParseExact(prefs.GetString("notification_Time", "8:00"),
                      "H:m", CultureInfo.InvariantCulture);
 
-                    if ((_hour != Convert.ToInt32(ddd.ToString("HH", CultureInfo.InvariantCulture))
-                        || _minet != Convert.ToInt32(ddd.ToString("mm", CultureInfo.InvariantCulture))
-                        || _reDalyNotification)
+                    if ((_hour != Convert.ToInt32(notificationTime.ToString("HH", CultureInfo.InvariantCulture))
+                        || _minute != Convert.ToInt32(notificationTime.ToString("mm", CultureInfo.InvariantCulture))
+                        || _reDailyNotification)
                         && prefs.GetBoolean("notification_Time_State", true))
                     {
-                        _hour = Convert.ToInt32(ddd.ToString("HH",
+                        _hour = Convert.ToInt32(notificationTime.ToString("HH",
                             CultureInfo.InvariantCulture));
-                        _minet = Convert.ToInt32(ddd.ToString("mm",
+                        _minute = Convert.ToInt32(notificationTime.ToString("mm",
                             CultureInfo.InvariantCulture));
-                        SetUpTimer(new TimeSpan(_hour, _minet, 0));
+                        SetUpTimer(new TimeSpan(_hour, _minute, 0));
                     }
 
                     System.Threading.Thread.Sleep(60 * 1000); //1 minute
@@ -121,7 +121,7 @@ namespace zeusWeather
             taskTime.Start();
 
 
-            Task NotificationWeatherEvent = new Task(() =>
+            Task taskWeatherEvent = new Task(() =>
             {
                 while (true)
                 {
@@ -130,7 +130,7 @@ namespace zeusWeather
                     System.Threading.Thread.Sleep(22000000);
                 }
             });
-            NotificationWeatherEvent.Start();
+            taskWeatherEvent.Start();
 
 
             return StartCommandResult.Sticky;
@@ -141,10 +141,10 @@ namespace zeusWeather
         public void WeatherEventNotification()
         {
             var prefs = PreferenceManager.GetDefaultSharedPreferences(Application.Context);
-            var tempret = prefs.GetString("weather_Temp", "null");
-            if (tempret != "null")
+            var weatherTemp = prefs.GetString("weather_Temp", "null");
+            if (weatherTemp != "null")
             {
-                var weather = JsonConvert.DeserializeObject<WeatherModel>(tempret);
+                var weather = JsonConvert.DeserializeObject<WeatherModel>(weatherTemp);
 
                 NotifyHighTempretur(weather, prefs);
 
@@ -176,13 +176,13 @@ namespace zeusWeather
 
                 if (countDayHour > 2)
                 {
-                    DateTime D = DateTime.ParseExact(weather.forecast.forecastday[i].date,
+                    DateTime date = DateTime.ParseExact(weather.forecast.forecastday[i].date,
                                                      "yyyy-MM-dd",
                                                      CultureInfo.InvariantCulture);
 
 
                     var message = Resources.GetString(Resource.String.Notification_Last_Sonw_Day)
-                           + D.ToString("dddd", CultureInfo.CurrentCulture) + ", " + D.ToString("dd", CultureInfo.CurrentCulture);
+                           + date.ToString("dddd", CultureInfo.CurrentCulture) + ", " + date.ToString("dd", CultureInfo.CurrentCulture);
 
                     NotificationMessage notificationMessage = new NotificationMessage
                     {
@@ -191,33 +191,32 @@ namespace zeusWeather
                         Icon = Resource.Drawable.meo5
                     };
 
-                    Bundle bundel = new Bundle();
-                    bundel.PutString("notification", JsonConvert.SerializeObject(notificationMessage));
+                    Bundle bundle = new Bundle();
+                    bundle.PutString("notification", JsonConvert.SerializeObject(notificationMessage));
 
                     Intent resultIntent = new Intent(this, typeof(MainActivity));
-                    resultIntent.PutExtras(bundel);
+                    resultIntent.PutExtras(bundle);
 
                     Android.Support.V4.App.TaskStackBuilder stackBuilder = Android.Support.V4.App.TaskStackBuilder.Create(this);
 
-                    var tsc = Class.FromType(typeof(MainActivity));
-                    stackBuilder.AddParentStack(tsc);
+                    stackBuilder.AddParentStack(Class.FromType(typeof(MainActivity)));
                     stackBuilder.AddNextIntent(resultIntent);
 
-                    PendingIntent one = stackBuilder.GetPendingIntent(1, (int)PendingIntentFlags.UpdateCurrent);
+                    PendingIntent pendingIntent = stackBuilder.GetPendingIntent(1, (int)PendingIntentFlags.UpdateCurrent);
 
-                    Notification.Builder Mbuilder = new Notification.Builder(this)
+                    Notification.Builder builder = new Notification.Builder(this)
                                 .SetSmallIcon(Resource.Drawable.meo1)
                                 .SetContentTitle(message)
-                                .SetContentIntent(one)
+                                .SetContentIntent(pendingIntent)
                                 .SetAutoCancel(true)
                                 .SetContentText(message);
 
                     if (prefs.GetBoolean("Notify_Vibrate", false))
-                        Mbuilder.SetVibrate(new long[] { 1000, 1000, 1000, 1000 });
+                        builder.SetVibrate(new long[] { 1000, 1000, 1000, 1000 });
 
                     NotificationManager notificationManager =
                      (NotificationManager)GetSystemService(NotificationService);
-                    notificationManager.Notify(9006, Mbuilder.Build());
+                    notificationManager.Notify(9006, builder.Build());
                     break;
                 }
             }
@@ -226,7 +225,7 @@ namespace zeusWeather
 
         public void NotifyHighTempretur(WeatherModel weather, ISharedPreferences prefs)
         {
-            int HighTempreturAlert = prefs.GetInt("notification_H_Tempr", 35);
+            int highTemperatureAlert = prefs.GetInt("notification_H_Tempr", 35);
 
             for (int i = 0; i < 7; i++)
             {
@@ -235,7 +234,7 @@ namespace zeusWeather
                 for (int j = 0; j < 23; j++)
                 {
 
-                    if (Convert.ToInt32(weather.forecast.forecastday[i].hour[j].temp_c) >= HighTempreturAlert)
+                    if (Convert.ToInt32(weather.forecast.forecastday[i].hour[j].temp_c) >= highTemperatureAlert)
                         countDayHour++;
                     if (Convert.ToInt32(weather.forecast.forecastday[i].hour[j].temp_c) > maxTemp)
                         maxTemp = Convert.ToInt32(weather.forecast.forecastday[i].hour[j].temp_c);
@@ -243,14 +242,14 @@ namespace zeusWeather
 
                 if (countDayHour > 2)
                 {
-                    DateTime D = DateTime.ParseExact(weather.forecast.forecastday[i].date,
+                    DateTime date = DateTime.ParseExact(weather.forecast.forecastday[i].date,
                                                  "yyyy-MM-dd",
                                                  CultureInfo.InvariantCulture);
                     var messageHeder = Resources.GetString(Resource.String.Notification_High_Temp)
-                     + D.ToString("dddd", CultureInfo.CurrentCulture) + ", " + D.ToString("dd", CultureInfo.CurrentCulture);
+                     + date.ToString("dddd", CultureInfo.CurrentCulture) + ", " + date.ToString("dd", CultureInfo.CurrentCulture);
 
                     var message = string.Format(Resources.GetString(Resource.String.Notification_High_Temp_Message),
-                        maxTemp.ToString() + "°", D.ToString("dddd", CultureInfo.CurrentCulture) + ", " + D.ToString("dd", CultureInfo.CurrentCulture));
+                        maxTemp.ToString() + "°", date.ToString("dddd", CultureInfo.CurrentCulture) + ", " + date.ToString("dd", CultureInfo.CurrentCulture));
 
 
                     NotificationMessage notificationMessage = new NotificationMessage
@@ -260,33 +259,32 @@ namespace zeusWeather
                         Icon = Resource.Drawable.meo5
                     };
 
-                    Bundle bundel = new Bundle();
-                    bundel.PutString("notification", JsonConvert.SerializeObject(notificationMessage));
+                    Bundle bundle = new Bundle();
+                    bundle.PutString("notification", JsonConvert.SerializeObject(notificationMessage));
 
                     Intent resultIntent = new Intent(this, typeof(MainActivity));
-                    resultIntent.PutExtras(bundel);
+                    resultIntent.PutExtras(bundle);
 
                     Android.Support.V4.App.TaskStackBuilder stackBuilder = Android.Support.V4.App.TaskStackBuilder.Create(this);
 
-                    var tsc = Class.FromType(typeof(MainActivity));
-                    stackBuilder.AddParentStack(tsc);
+                    stackBuilder.AddParentStack(Class.FromType(typeof(MainActivity)));
                     stackBuilder.AddNextIntent(resultIntent);
 
-                    PendingIntent one = stackBuilder.GetPendingIntent(2, (int)PendingIntentFlags.UpdateCurrent);
+                    PendingIntent pendingIntent = stackBuilder.GetPendingIntent(2, (int)PendingIntentFlags.UpdateCurrent);
 
-                    Notification.Builder Mbuilder = new Notification.Builder(this)
+                    Notification.Builder builder = new Notification.Builder(this)
                                 .SetSmallIcon(Resource.Drawable.meo5)
                                 .SetContentTitle(messageHeder)
-                                .SetContentIntent(one)
+                                .SetContentIntent(pendingIntent)
                                 .SetAutoCancel(true)
                                 .SetContentText(message);
 
                     if (prefs.GetBoolean("Notify_Vibrate", false))
-                        Mbuilder.SetVibrate(new long[] { 1000, 1000, 1000, 1000 });
+                        builder.SetVibrate(new long[] { 1000, 1000, 1000, 1000 });
 
                     NotificationManager notificationManager =
                      (NotificationManager)GetSystemService(NotificationService);
-                    notificationManager.Notify(9003, Mbuilder.Build());
+                    notificationManager.Notify(9003, builder.Build());
                     break;
                 }
             }
@@ -294,7 +292,7 @@ namespace zeusWeather
 
         public void NotifyWindSpeed(WeatherModel weather, ISharedPreferences prefs)
         {
-            int WindSpeedAlert = prefs.GetInt("notification_Wind_Speed", 80);
+            int windSpeedAlert = prefs.GetInt("notification_Wind_Speed", 80);
 
             for (int i = 0; i < 7; i++)
             {
@@ -302,7 +300,7 @@ namespace zeusWeather
                 var maxWindSpeed = 0;
                 for (int j = 0; j < 23; j++)
                 {
-                    if (Convert.ToInt32(weather.forecast.forecastday[i].hour[j].wind_kph) >= WindSpeedAlert)
+                    if (Convert.ToInt32(weather.forecast.forecastday[i].hour[j].wind_kph) >= windSpeedAlert)
                         countDayHour++;
                     if (Convert.ToInt32(weather.forecast.forecastday[i].hour[j].wind_kph) > maxWindSpeed)
                         maxWindSpeed = Convert.ToInt32(weather.forecast.forecastday[i].hour[j].wind_kph);
@@ -310,14 +308,14 @@ namespace zeusWeather
 
                 if (countDayHour > 2)
                 {
-                    DateTime D = DateTime.ParseExact(weather.forecast.forecastday[i].date,
+                    DateTime date = DateTime.ParseExact(weather.forecast.forecastday[i].date,
                                                   "yyyy-MM-dd",
                                                   CultureInfo.InvariantCulture);
                     var messageHeder = string.Format(Resources.GetString(Resource.String.Notification_Windy_Time),
-                           D.ToString("dddd", CultureInfo.CurrentCulture) + ", " + D.ToString("dd", CultureInfo.CurrentCulture));
+                           date.ToString("dddd", CultureInfo.CurrentCulture) + ", " + date.ToString("dd", CultureInfo.CurrentCulture));
 
                     var message = string.Format(Resources.GetString(Resource.String.Notification_Wind_Speed_Message),
-                        D.ToString("dddd", CultureInfo.CurrentCulture) + ", " + D.ToString("dd", CultureInfo.CurrentCulture), maxWindSpeed.ToString() + Resources.GetString(Resource.String.Speed_Km));
+                        date.ToString("dddd", CultureInfo.CurrentCulture) + ", " + date.ToString("dd", CultureInfo.CurrentCulture), maxWindSpeed.ToString() + Resources.GetString(Resource.String.Speed_Km));
 
                     NotificationMessage notificationMessage = new NotificationMessage
                     {
@@ -326,34 +324,33 @@ namespace zeusWeather
                         Icon = Resource.Drawable.wind
                     };
 
-                    Bundle bundel = new Bundle();
-                    bundel.PutString("notification", JsonConvert.SerializeObject(notificationMessage));
+                    Bundle bundle = new Bundle();
+                    bundle.PutString("notification", JsonConvert.SerializeObject(notificationMessage));
 
                     Intent resultIntent = new Intent(this, typeof(MainActivity));
-                    resultIntent.PutExtras(bundel);
+                    resultIntent.PutExtras(bundle);
 
                     Android.Support.V4.App.TaskStackBuilder stackBuilder = Android.Support.V4.App.TaskStackBuilder.Create(this);
 
-                    var tsc = Class.FromType(typeof(MainActivity));
-                    stackBuilder.AddParentStack(tsc);
+                    stackBuilder.AddParentStack(Class.FromType(typeof(MainActivity)));
                     stackBuilder.AddNextIntent(resultIntent);
 
-                    PendingIntent one = stackBuilder.GetPendingIntent(3, (int)PendingIntentFlags.UpdateCurrent);
+                    PendingIntent pendingIntent = stackBuilder.GetPendingIntent(3, (int)PendingIntentFlags.UpdateCurrent);
 
-                    Notification.Builder Mbuilder = new Notification.Builder(this)
+                    Notification.Builder builder = new Notification.Builder(this)
                                 .SetSmallIcon(Resource.Drawable.wind)
                                 .SetContentTitle(messageHeder)
-                                .SetContentIntent(one)
+                                .SetContentIntent(pendingIntent)
                                 .SetAutoCancel(true)
                                 .SetContentText(message);
 
                     if (prefs.GetBoolean("Notify_Vibrate", false))
-                        Mbuilder.SetVibrate(new long[] { 1000, 1000, 1000, 1000 });
+                        builder.SetVibrate(new long[] { 1000, 1000, 1000, 1000 });
 
                     NotificationManager notificationManager =
                      (NotificationManager)GetSystemService(NotificationService);
 
-                    notificationManager.Notify(9001, Mbuilder.Build());
+                    notificationManager.Notify(9001, builder.Build());
                     break;
                 }
             }
@@ -362,12 +359,12 @@ namespace zeusWeather
         public void NotifySunyUv(WeatherModel weather, ISharedPreferences prefs)
         {
             string message = null;
-            DateTime D = default(DateTime);
+            DateTime date = default(DateTime);
             if (weather.forecast.forecastday.Count > 5)
             {
                 for (int i = 0; i < 5; i++)
                 {
-                    D = DateTime.ParseExact(weather.forecast.forecastday[i].date,
+                    date = DateTime.ParseExact(weather.forecast.forecastday[i].date,
                                                   "yyyy-MM-dd",
                                                   CultureInfo.InvariantCulture);
                     if (Convert.ToInt32(weather.forecast.forecastday[i].day.uv) < 60)
@@ -394,7 +391,7 @@ namespace zeusWeather
 
 
             var messageHeder = string.Format(Resources.GetString(Resource.String.Notification_Trimmer_Time),
-       D.ToString("dddd", CultureInfo.CurrentCulture) + ", " + D.ToString("dd", CultureInfo.CurrentCulture));
+       date.ToString("dddd", CultureInfo.CurrentCulture) + ", " + date.ToString("dd", CultureInfo.CurrentCulture));
 
 
             NotificationMessage notificationMessage = new NotificationMessage
@@ -404,48 +401,47 @@ namespace zeusWeather
                 Icon = Resource.Drawable.sun
             };
 
-            Bundle bundel = new Bundle();
-            bundel.PutString("notification", JsonConvert.SerializeObject(notificationMessage));
+            Bundle bundle = new Bundle();
+            bundle.PutString("notification", JsonConvert.SerializeObject(notificationMessage));
 
             Intent resultIntent = new Intent(this, typeof(MainActivity));
-            resultIntent.PutExtras(bundel);
+            resultIntent.PutExtras(bundle);
 
             Android.Support.V4.App.TaskStackBuilder stackBuilder = Android.Support.V4.App.TaskStackBuilder.Create(this);
 
-            var tsc = Class.FromType(typeof(MainActivity));
-            stackBuilder.AddParentStack(tsc);
+            stackBuilder.AddParentStack(Class.FromType(typeof(MainActivity)));
             stackBuilder.AddNextIntent(resultIntent);
 
-            PendingIntent one = stackBuilder.GetPendingIntent(3, (int)PendingIntentFlags.UpdateCurrent);
+            PendingIntent pendingIntent = stackBuilder.GetPendingIntent(3, (int)PendingIntentFlags.UpdateCurrent);
 
-            Notification.Builder Mbuilder = new Notification.Builder(this)
+            Notification.Builder builder = new Notification.Builder(this)
                         .SetSmallIcon(Resource.Drawable.sun)
                         .SetContentTitle(messageHeder)
-                        .SetContentIntent(one)
+                        .SetContentIntent(pendingIntent)
                         .SetAutoCancel(true)
                         .SetContentText(message);
 
             if (prefs.GetBoolean("Notify_Vibrate", false))
-                Mbuilder.SetVibrate(new long[] { 1000, 1000, 1000, 1000 });
+                builder.SetVibrate(new long[] { 1000, 1000, 1000, 1000 });
 
             NotificationManager notificationManager =
              (NotificationManager)GetSystemService(NotificationService);
 
-            notificationManager.Notify(9012, Mbuilder.Build());
+            notificationManager.Notify(9012, builder.Build());
 
         }
 
         public void NotifyLowTempretur(WeatherModel weather, ISharedPreferences prefs)
         {
-            int LowTempreturAlert = prefs.GetInt("notification_L_Tempr", 0);
+            int lowTemperatureAlert = prefs.GetInt("notification_L_Tempr", 0);
 
             for (int i = 0; i < 7; i++)
             {
                 var countDayHour = 0;
-                var minTemp = LowTempreturAlert;
+                var minTemp = lowTemperatureAlert;
                 for (int j = 0; j < 23; j++)
                 {
-                    if (Convert.ToInt32(weather.forecast.forecastday[i].hour[j].temp_c) <= LowTempreturAlert)
+                    if (Convert.ToInt32(weather.forecast.forecastday[i].hour[j].temp_c) <= lowTemperatureAlert)
                         countDayHour++;
                     if (Convert.ToInt32(weather.forecast.forecastday[i].hour[j].temp_c) < minTemp)
                         minTemp = Convert.ToInt32(weather.forecast.forecastday[i].hour[j].temp_c);
@@ -453,14 +449,14 @@ namespace zeusWeather
 
                 if (countDayHour > 2)
                 {
-                    DateTime D = DateTime.ParseExact(weather.forecast.forecastday[i].date,
+                    DateTime date = DateTime.ParseExact(weather.forecast.forecastday[i].date,
                                                     "yyyy-MM-dd",
                                                     CultureInfo.InvariantCulture);
                     var messageHeder = Resources.GetString(Resource.String.Notification_Low_Temp)
-                           + D.ToString("dddd", CultureInfo.CurrentCulture) + ", " + D.ToString("dd", CultureInfo.CurrentCulture);
+                           + date.ToString("dddd", CultureInfo.CurrentCulture) + ", " + date.ToString("dd", CultureInfo.CurrentCulture);
 
                     var message = string.Format(Resources.GetString(Resource.String.Notification_Low_Temp_Message),
-                        minTemp.ToString() + "°", D.ToString("dddd", CultureInfo.CurrentCulture) + ", " + D.ToString("dd", CultureInfo.CurrentCulture));
+                        minTemp.ToString() + "°", date.ToString("dddd", CultureInfo.CurrentCulture) + ", " + date.ToString("dd", CultureInfo.CurrentCulture));
 
                     NotificationMessage notificationMessage = new NotificationMessage
                     {
@@ -469,33 +465,32 @@ namespace zeusWeather
                         Icon = Resource.Drawable.snowflake
                     };
 
-                    Bundle bundel = new Bundle();
-                    bundel.PutString("notification", JsonConvert.SerializeObject(notificationMessage));
+                    Bundle bundle = new Bundle();
+                    bundle.PutString("notification", JsonConvert.SerializeObject(notificationMessage));
 
                     Intent resultIntent = new Intent(this, typeof(MainActivity));
-                    resultIntent.PutExtras(bundel);
+                    resultIntent.PutExtras(bundle);
 
                     Android.Support.V4.App.TaskStackBuilder stackBuilder = Android.Support.V4.App.TaskStackBuilder.Create(this);
 
-                    var tsc = Class.FromType(typeof(MainActivity));
-                    stackBuilder.AddParentStack(tsc);
+                    stackBuilder.AddParentStack(Class.FromType(typeof(MainActivity)));
                     stackBuilder.AddNextIntent(resultIntent);
 
-                    PendingIntent one = stackBuilder.GetPendingIntent(4, (int)PendingIntentFlags.UpdateCurrent);
+                    PendingIntent pendingIntent = stackBuilder.GetPendingIntent(4, (int)PendingIntentFlags.UpdateCurrent);
 
-                    Notification.Builder Mbuilder = new Notification.Builder(this)
+                    Notification.Builder builder = new Notification.Builder(this)
                                 .SetSmallIcon(Resource.Drawable.snowflake)
                                 .SetContentTitle(messageHeder)
-                                .SetContentIntent(one)
+                                .SetContentIntent(pendingIntent)
                                 .SetAutoCancel(true)
                                 .SetContentText(message);
 
                     if (prefs.GetBoolean("Notify_Vibrate", false))
-                        Mbuilder.SetVibrate(new long[] { 1000, 1000, 1000, 1000 });
+                        builder.SetVibrate(new long[] { 1000, 1000, 1000, 1000 });
 
                     NotificationManager notificationManager =
                      (NotificationManager)GetSystemService(NotificationService);
-                    notificationManager.Notify(9002, Mbuilder.Build());
+                    notificationManager.Notify(9002, builder.Build());
                     break;
                 }
             }
@@ -532,8 +527,8 @@ namespace zeusWeather
 
         public void UpdateWidget(RemoteViews remoteViews, AppWidgetManager appWidgetManager, int[] ids, ISharedPreferences prefs)
         {
-            DateTime D = DateTime.Now;
-            if (_widgetUpdate >= 2 && D.Hour > 6 && D.Hour < 23)
+            DateTime now = DateTime.Now;
+            if (_widgetUpdate >= 2 && now.Hour > 6 && now.Hour < 23)
             {
                 string latitude = prefs.GetString("last_location_Latitude", "null");
                 string longitude = prefs.GetString("last_location_Longitude", "null");
@@ -550,11 +545,11 @@ namespace zeusWeather
             }
 
             System.Threading.Thread.Sleep(5000);
-            var tempret = prefs.GetString("weather_Temp", "null");
+            var weatherTemp = prefs.GetString("weather_Temp", "null");
 
-            if (tempret != "null")
+            if (weatherTemp != "null")
             {
-                var weather = JsonConvert.DeserializeObject<WeatherModel>(tempret);
+                var weather = JsonConvert.DeserializeObject<WeatherModel>(weatherTemp);
                 var indexDay = GetIndexDay(weather.forecast.forecastday);
                 if (indexDay == -1)
                     return;
@@ -585,19 +580,19 @@ namespace zeusWeather
 
                     remoteViews.SetTextViewText(Resource.Id.TextView6, DateTime.ParseExact(weather.forecast.forecastday[1].date,
                                                  "yyyy-MM-dd",
-                                                  CultureInfo.InvariantCulture).ToString("ddd", CultureInfo.CurrentCulture));
+                                                  CultureInfo.InvariantCulture).ToString("notificationTime", CultureInfo.CurrentCulture));
                     remoteViews.SetTextViewText(Resource.Id.TextView7, DateTime.ParseExact(weather.forecast.forecastday[2].date,
                                                  "yyyy-MM-dd",
-                                                  CultureInfo.InvariantCulture).ToString("ddd", CultureInfo.CurrentCulture));
+                                                  CultureInfo.InvariantCulture).ToString("notificationTime", CultureInfo.CurrentCulture));
                     remoteViews.SetTextViewText(Resource.Id.TextView8, DateTime.ParseExact(weather.forecast.forecastday[3].date,
                                                  "yyyy-MM-dd",
-                                                  CultureInfo.InvariantCulture).ToString("ddd", CultureInfo.CurrentCulture));
+                                                  CultureInfo.InvariantCulture).ToString("notificationTime", CultureInfo.CurrentCulture));
                     remoteViews.SetTextViewText(Resource.Id.TextView9, DateTime.ParseExact(weather.forecast.forecastday[4].date,
                                                  "yyyy-MM-dd",
-                                                  CultureInfo.InvariantCulture).ToString("ddd", CultureInfo.CurrentCulture));
+                                                  CultureInfo.InvariantCulture).ToString("notificationTime", CultureInfo.CurrentCulture));
                     remoteViews.SetTextViewText(Resource.Id.TextView10, DateTime.ParseExact(weather.forecast.forecastday[5].date,
                                                  "yyyy-MM-dd",
-                                                  CultureInfo.InvariantCulture).ToString("ddd", CultureInfo.CurrentCulture));
+                                                  CultureInfo.InvariantCulture).ToString("notificationTime", CultureInfo.CurrentCulture));
 
                     remoteViews.SetImageViewResource(Resource.Id.imageView_One, GetResourceId(weather.forecast.forecastday[1].day.condition.icon));
                     remoteViews.SetImageViewResource(Resource.Id.imageView_Two, GetResourceId(weather.forecast.forecastday[2].day.condition.icon));
@@ -625,33 +620,32 @@ namespace zeusWeather
             _dailyTimer?.Dispose();
             _dailyTimer = new System.Threading.Timer(x =>
             {
-                this.SomeMethodRunsAt1600();
+                NotifyDailyWeather();
 
             }, null, timeToGo, System.Threading.Timeout.InfiniteTimeSpan);
-            _reDalyNotification = false;
+            _reDailyNotification = false;
         }
 
         public int GetIndexDay(List<Forecastday> dayList)
         {
-            int indexDay = -1;
             for (int i = 0; i < dayList.Count; i++)
             {
-                var ctValue = DateTime.ParseExact(dayList[i].date, "yyyy-MM-dd",
+                var date = DateTime.ParseExact(dayList[i].date, "yyyy-MM-dd",
                                      CultureInfo.InvariantCulture);
-                if (ctValue.Date == DateTime.Today)
+                if (date.Date == DateTime.Today)
                 {
                     return i;
                 }
             }
-            return indexDay;
+            return -1;
         }
-        void SomeMethodRunsAt1600()
+        void NotifyDailyWeather()
         {
-            var ss = PreferenceManager.GetDefaultSharedPreferences(Application.Context);
+            var prefs = PreferenceManager.GetDefaultSharedPreferences(Application.Context);
 
 
-            var latitude = ss.GetString("last_location_Latitude", "null");
-            var longitude = ss.GetString("last_location_Longitude", "null");
+            var latitude = prefs.GetString("last_location_Latitude", "null");
+            var longitude = prefs.GetString("last_location_Longitude", "null");
 
 
             if (latitude != "null" && longitude != "null")
@@ -659,12 +653,12 @@ namespace zeusWeather
                 new GetWeatherService(latitude, longitude, Application.Context).Execute("");
             }
 
-            System.Threading.Thread.Sleep(NotificationId);
-            var tempret = ss.GetString("weather_Temp", "null");
+            System.Threading.Thread.Sleep(9000);
+            var weatherTemp = prefs.GetString("weather_Temp", "null");
 
-            if (tempret != "null")
+            if (weatherTemp != "null")
             {
-                var weather = JsonConvert.DeserializeObject<WeatherModel>(tempret);
+                var weather = JsonConvert.DeserializeObject<WeatherModel>(weatherTemp);
 
                 var indexDay = GetIndexDay(weather.forecast.forecastday);
                 if (indexDay == -1)
@@ -675,11 +669,11 @@ namespace zeusWeather
                     notifyDay.day.condition.text,
                     Convert.ToInt32(notifyDay.day.mintemp_c).ToString() + "°",
                     Convert.ToInt32(notifyDay.day.maxtemp_c).ToString() + "°");
-                DateTime D = DateTime.ParseExact(weather.forecast.forecastday[indexDay].date,
+                DateTime date = DateTime.ParseExact(weather.forecast.forecastday[indexDay].date,
                                                  "yyyy-MM-dd",
                                                  CultureInfo.InvariantCulture);
                 var messageHeder = Resources.GetString(Resource.String.Notification_Today_Title)
-                       + D.ToString("dddd", CultureInfo.InvariantCulture) + ", " + D.ToString("dd", CultureInfo.InvariantCulture);
+                       + date.ToString("dddd", CultureInfo.InvariantCulture) + ", " + date.ToString("dd", CultureInfo.InvariantCulture);
 
 
                 NotificationMessage notificationMessage = new NotificationMessage
@@ -689,38 +683,37 @@ namespace zeusWeather
                     Icon = Resource.Drawable.weather
                 };
 
-                Bundle bundel = new Bundle();
-                bundel.PutString("notification", JsonConvert.SerializeObject(notificationMessage));
+                Bundle bundle = new Bundle();
+                bundle.PutString("notification", JsonConvert.SerializeObject(notificationMessage));
 
                 Intent resultIntent = new Intent(this, typeof(MainActivity));
-                resultIntent.PutExtras(bundel);
+                resultIntent.PutExtras(bundle);
 
                 Android.Support.V4.App.TaskStackBuilder stackBuilder = Android.Support.V4.App.TaskStackBuilder.Create(this);
 
-                var tsc = Class.FromType(typeof(MainActivity));
-                stackBuilder.AddParentStack(tsc);
+                stackBuilder.AddParentStack(Class.FromType(typeof(MainActivity)));
                 stackBuilder.AddNextIntent(resultIntent);
 
-                PendingIntent one = stackBuilder.GetPendingIntent(5, (int)PendingIntentFlags.UpdateCurrent);
+                PendingIntent pendingIntent = stackBuilder.GetPendingIntent(5, (int)PendingIntentFlags.UpdateCurrent);
 
-                Notification.Builder Mbuilder = new Notification.Builder(this)
+                Notification.Builder builder = new Notification.Builder(this)
                             .SetSmallIcon(Resource.Drawable.weather)
                             .SetContentTitle(messageHeder)
-                            .SetContentIntent(one)
+                            .SetContentIntent(pendingIntent)
                             .SetAutoCancel(true)
                             .SetContentText(message);
 
-                if (ss.GetBoolean("Notify_Vibrate", false))
-                    Mbuilder.SetVibrate(new long[] { 1000, 1000, 1000, 1000 });
+                if (prefs.GetBoolean("Notify_Vibrate", false))
+                    builder.SetVibrate(new long[] { 1000, 1000, 1000, 1000 });
 
 
 
 
                 NotificationManager notificationManager =
                  (NotificationManager)GetSystemService(NotificationService);
-                notificationManager.Notify(NotificationId, Mbuilder.Build());
+                notificationManager.Notify(NotificationId, builder.Build());
 
-                _reDalyNotification = true;
+                _reDailyNotification = true;
             }
 
         }
