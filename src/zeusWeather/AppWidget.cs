@@ -64,16 +64,15 @@ namespace zeusWeather
 
             if (StartApp(prefs) == true)
             {
-                Intent intent1 = context.PackageManager.GetLaunchIntentForPackage("zeusWeather.zeusWeather");
-                context.StartActivity(intent1);
+                Intent launchIntent = context.PackageManager.GetLaunchIntentForPackage("zeusWeather.zeusWeather");
+                context.StartActivity(launchIntent);
 
                 _firebaseAnalytics = FirebaseAnalytics.GetInstance(context);
                 Bundle fireBaseBundle = new Bundle();
                 fireBaseBundle.PutString(FirebaseAnalytics.Param.ItemId, DateTime.Now.ToString("dd-MM-yyyy H:mm:ss", CultureInfo.InvariantCulture));
                 fireBaseBundle.PutString(FirebaseAnalytics.Param.ItemName, "AppWidget-StartApp");
                 fireBaseBundle.PutString(FirebaseAnalytics.Param.ContentType, "AppWidget");
-                string ItemName = "AppWidget-StartApp";
-                _firebaseAnalytics.LogEvent(ItemName, fireBaseBundle);
+                _firebaseAnalytics.LogEvent("AppWidget-StartApp", fireBaseBundle);
             }
 
             if (weatherList != "null")
@@ -170,8 +169,8 @@ namespace zeusWeather
                 try
                 {
                     string appStr = "com.android.settings";
-                    Intent intent1 = pm.GetLaunchIntentForPackage(appStr);
-                    context.StartActivity(intent1);
+                    Intent launchIntent = pm.GetLaunchIntentForPackage(appStr);
+                    context.StartActivity(launchIntent);
                 }
                 catch
                 {
@@ -187,8 +186,7 @@ namespace zeusWeather
             fireBaseBundle.PutString(FirebaseAnalytics.Param.ItemId, DateTime.Now.ToString("dd-MM-yyyy H:mm:ss", CultureInfo.InvariantCulture));
             fireBaseBundle.PutString(FirebaseAnalytics.Param.ItemName, "AppWidget-Enabled");
             fireBaseBundle.PutString(FirebaseAnalytics.Param.ContentType, "AppWidget");
-            string ItemName = "AppWidget-Enabled";
-            _firebaseAnalytics.LogEvent(ItemName, fireBaseBundle);
+            _firebaseAnalytics.LogEvent("AppWidget-Enabled", fireBaseBundle);
         }
 
         public override void OnDisabled(Context context)
@@ -198,8 +196,7 @@ namespace zeusWeather
             fireBaseBundle.PutString(FirebaseAnalytics.Param.ItemId, DateTime.Now.ToString("dd-MM-yyyy H:mm:ss", CultureInfo.InvariantCulture));
             fireBaseBundle.PutString(FirebaseAnalytics.Param.ItemName, "AppWidget-Disabled");
             fireBaseBundle.PutString(FirebaseAnalytics.Param.ContentType, "AppWidget");
-            string ItemName = "AppWidget-Disabled";
-            _firebaseAnalytics.LogEvent(ItemName, fireBaseBundle);
+            _firebaseAnalytics.LogEvent("AppWidget-Disabled", fireBaseBundle);
         }
     }
 }

@@ -28,16 +28,16 @@ namespace zeusWeather
         private readonly string _longitude;
         public FirebaseAnalytics FirebaseAnalytics;
         private static ISharedPreferences _prefs;
-        private readonly bool _counter;
+        private readonly bool _isSearch;
 
-        public GetWeather(MainActivity activity, string latitude, string longitude, bool countS = false)
+        public GetWeather(MainActivity activity, string latitude, string longitude, bool isSearch = false)
         {
             FirebaseAnalytics = FirebaseAnalytics.GetInstance(activity);
             _activity = activity;
             _activityV4 = activity;
             _latitude = latitude.Replace(",", ".");
             _longitude = longitude.Replace(",", ".");
-            _counter = countS;
+            _isSearch = isSearch;
 
             activity.LastLocationLatitudeGetWeather = _latitude;
             activity.LastLocationLongitudeGetWeather = _longitude;
@@ -54,13 +54,13 @@ namespace zeusWeather
             bundle.PutString(FirebaseAnalytics.Param.ItemName, _latitude + " , " + _longitude);
             bundle.PutString(FirebaseAnalytics.Param.ContentType, "UserLocation-GetWeather");
           
-            var countS = "GetWeather";
-            if (_counter)
+            var eventName = "GetWeather";
+            if (_isSearch)
             {
-                countS += "Serche";
+                eventName += "Serche";
             }
-            _activity.FirebaseAnalytics.LogEvent(countS, bundle);
-            if (!_counter)
+            _activity.FirebaseAnalytics.LogEvent(eventName, bundle);
+            if (!_isSearch)
             {
                 _activity._refreshCount++;
             }
@@ -84,11 +84,11 @@ namespace zeusWeather
                 if (_activity.GlobaleWeatherModel?.forecast == null)
                     return;
 
-                var trans = new GeneralSlidingTabsFragment(_activity, _activity.GlobaleWeatherModel);
+                var tabsFragment = new GeneralSlidingTabsFragment(_activity, _activity.GlobaleWeatherModel);
                 
                 try
                 {
-                    transaction.Replace(Resource.Id.viewFragmentsTabsSlider, trans);
+                    transaction.Replace(Resource.Id.viewFragmentsTabsSlider, tabsFragment);
                   
                     if (transaction.IsAddToBackStackAllowed)
                     { 
@@ -102,7 +102,7 @@ namespace zeusWeather
                 }
 
                
-                if (!_counter &&_prefs.GetString("last_location_Latitude" , "null") != "null")
+                if (!_isSearch &&_prefs.GetString("last_location_Latitude" , "null") != "null")
                 {
                     _prefs.Edit().PutString("weather_Temp", result).Commit();
                 }
@@ -110,11 +110,11 @@ namespace zeusWeather
             }
             if(_activity._refreshCount > 3)
             {
-                string pref_weather = _prefs.GetString("weather_Temp", "null");
+                string weatherBuffer = _prefs.GetString("weather_Temp", "null");
 
-                if (pref_weather != "null")
+                if (weatherBuffer != "null")
                 {
-                    _activity.SetWeatherBuffer(pref_weather);
+                    _activity.SetWeatherBuffer(weatherBuffer);
                 }
                
             }

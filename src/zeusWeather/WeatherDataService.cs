@@ -32,8 +32,8 @@ namespace zeusWeather
             var weatherFiveDayTask = weatherOpenService.GetWeatherDataByLatLongFive(latitude, longitude, androidLanguage);
             taskList.Add(weatherFiveDayTask);
 
-            var weatherOpenService1 = weatherOpenService.GetWeatherDataByLatLongCurrent(latitude, longitude, androidLanguage);
-            taskList.Add(weatherOpenService1);
+            var weatherOpenServiceCurrent = weatherOpenService.GetWeatherDataByLatLongCurrent(latitude, longitude, androidLanguage);
+            taskList.Add(weatherOpenServiceCurrent);
 
             var weatherOpenServiceUvlist = weatherOpenService.GetWeatherDataByLatLongUvList(latitude, longitude, androidLanguage);
             taskList.Add(weatherOpenServiceUvlist);
@@ -55,9 +55,9 @@ namespace zeusWeather
                 weatherTask.Result.AirQuality = weatherOpenServiceAirQuality.Result;
             }
 
-            if (weatherTask.Result != null && weatherOpenService1.Result != null && weatherOpenService1.Result.cod != 500)
+            if (weatherTask.Result != null && weatherOpenServiceCurrent.Result != null && weatherOpenServiceCurrent.Result.cod != 500)
             {
-                MappingCurrentWeatherResult(weatherOpenService1.Result, weatherTask.Result);
+                MappingCurrentWeatherResult(weatherOpenServiceCurrent.Result, weatherTask.Result);
             }
             
             if (weatherTask.Result != null && weatherOpenServiceUvlist.Result != null && weatherOpenServiceUvlist.Result.Count > 0 && weatherOpenServiceUv.Result != null)
@@ -130,15 +130,15 @@ namespace zeusWeather
 
         private static void MappingUvWeatherForcastResult(List<UvOpenWeatherIndex> uvOpenWeatherIndexList, UvOpenWeatherIndex weatherUvModel, WeatherModel auxWeatherModel)
         {
-            var testDate = DateTime.ParseExact(auxWeatherModel.forecast.forecastday[0].date, "yyyy-MM-dd", CultureInfo.InvariantCulture);
+            var forecastDate = DateTime.ParseExact(auxWeatherModel.forecast.forecastday[0].date, "yyyy-MM-dd", CultureInfo.InvariantCulture);
 
 
-            if (weatherUvModel.date_iso.Day == testDate.Day)
+            if (weatherUvModel.date_iso.Day == forecastDate.Day)
             {
-                var testbool = auxWeatherModel.forecast.forecastday[0].day.uv > weatherUvModel.value;
+                var forecastHigher = auxWeatherModel.forecast.forecastday[0].day.uv > weatherUvModel.value;
                 var avg = Math.Abs(auxWeatherModel.forecast.forecastday[0].day.uv - weatherUvModel.value) / 2;
 
-                if (testbool)
+                if (forecastHigher)
                 {
                     auxWeatherModel.forecast.forecastday[0].day.uv = Math.Round(auxWeatherModel.forecast.forecastday[0].day.uv - avg, 1);
                 }
@@ -153,15 +153,15 @@ namespace zeusWeather
             for (var i = 0; i < uvOpenWeatherIndexList.Count; i++)
             {
 
-                testDate = DateTime.ParseExact(auxWeatherModel.forecast.forecastday[i+1].date, "yyyy-MM-dd", CultureInfo.InvariantCulture);
+                forecastDate = DateTime.ParseExact(auxWeatherModel.forecast.forecastday[i+1].date, "yyyy-MM-dd", CultureInfo.InvariantCulture);
 
 
-                if (uvOpenWeatherIndexList[i].date_iso.Day == testDate.Day)
+                if (uvOpenWeatherIndexList[i].date_iso.Day == forecastDate.Day)
                 {
-                    var testbool = auxWeatherModel.forecast.forecastday[i + 1].day.uv > uvOpenWeatherIndexList[i].value;
+                    var forecastHigher = auxWeatherModel.forecast.forecastday[i + 1].day.uv > uvOpenWeatherIndexList[i].value;
                     var avg = Math.Abs(auxWeatherModel.forecast.forecastday[i + 1].day.uv - uvOpenWeatherIndexList[i].value) / 2;
 
-                    if (testbool)
+                    if (forecastHigher)
                     {
                         auxWeatherModel.forecast.forecastday[i + 1].day.uv = Math.Round(auxWeatherModel.forecast.forecastday[i + 1].day.uv - avg, 1);
                     }
@@ -183,7 +183,7 @@ namespace zeusWeather
 
             int i = 0;
 
-            var dateFormate = DateTime.ParseExact(weatherFiveDaysModel.list[i].dt_txt, "yyyy-MM-dd HH:mm:ss", new CultureInfo("en-US", false));
+            var fiveDayTime = DateTime.ParseExact(weatherFiveDaysModel.list[i].dt_txt, "yyyy-MM-dd HH:mm:ss", new CultureInfo("en-US", false));
 
             for (var dayIndex = 0; dayIndex < auxWeatherModel.forecast.forecastday.Count; dayIndex++)
             {
@@ -192,10 +192,10 @@ namespace zeusWeather
                     var weatherHour = DateTime.ParseExact(auxWeatherModel.forecast.forecastday[dayIndex].hour[hourIndex].time, "yyyy-MM-dd HH:mm", new CultureInfo("en-US", false));
                     if (weatherFiveDaysModel.list.Count > i)
                     {
-                        dateFormate = DateTime.ParseExact(weatherFiveDaysModel.list[i].dt_txt, "yyyy-MM-dd HH:mm:ss", new CultureInfo("en-US", false));
+                        fiveDayTime = DateTime.ParseExact(weatherFiveDaysModel.list[i].dt_txt, "yyyy-MM-dd HH:mm:ss", new CultureInfo("en-US", false));
                     }
 
-                    if (dateFormate == weatherHour)
+                    if (fiveDayTime == weatherHour)
                     {
                         tempB = auxWeatherModel.forecast.forecastday[dayIndex].hour[hourIndex].temp_c > weatherFiveDaysModel.list[i].main.temp;
                         temp = Math.Abs(auxWeatherModel.forecast.forecastday[dayIndex].hour[hourIndex].temp_c - weatherFiveDaysModel.list[i].main.temp);
