@@ -348,7 +348,7 @@ namespace zeusWeather
 						LabelColor = SkiaSharp.SKColor.Parse("#ffffff"),
 						LabelOrientation = Microcharts.Orientation.Default,
 						ValueLabelOrientation = Microcharts.Orientation.Default,
-						BackgroundColor = new SkiaSharp.SKColor(0x0106000D),
+						BackgroundColor = new SkiaSharp.SKColor((uint)Android.Resource.Color.Transparent),
 						LineMode = Microcharts.LineMode.Straight
 					};
 
@@ -366,7 +366,7 @@ namespace zeusWeather
 						LabelColor = SkiaSharp.SKColor.Parse("#ffffff"),
 						LabelOrientation = Microcharts.Orientation.Default,
 						ValueLabelOrientation = Microcharts.Orientation.Default,
-						BackgroundColor = new SkiaSharp.SKColor(0x0106000D),
+						BackgroundColor = new SkiaSharp.SKColor((uint)Android.Resource.Color.Transparent),
 						LineMode = Microcharts.LineMode.Straight
 					};
 
@@ -385,7 +385,7 @@ namespace zeusWeather
 						LabelColor = SkiaSharp.SKColor.Parse("#ffffff"),
 						LabelOrientation = Microcharts.Orientation.Default,
 						ValueLabelOrientation = Microcharts.Orientation.Default,
-						BackgroundColor = new SkiaSharp.SKColor(0x0106000D),
+						BackgroundColor = new SkiaSharp.SKColor((uint)Android.Resource.Color.Transparent),
 						LineMode = Microcharts.LineMode.Straight,
 					};
 
@@ -413,7 +413,7 @@ namespace zeusWeather
 						LabelColor = SkiaSharp.SKColor.Parse("#BBEEEE"),
 						LabelOrientation = Microcharts.Orientation.Horizontal,
 						ValueLabelOrientation = Microcharts.Orientation.Default,
-						BackgroundColor = new SkiaSharp.SKColor(0x0106000D),
+						BackgroundColor = new SkiaSharp.SKColor((uint)Android.Resource.Color.Transparent),
 						LineMode = Microcharts.LineMode.Straight
 
 					};
@@ -437,7 +437,7 @@ namespace zeusWeather
 						LabelColor = SkiaSharp.SKColor.Parse("#BBEEEE"),
 						LabelOrientation = Microcharts.Orientation.Default,
 						ValueLabelOrientation = Microcharts.Orientation.Default,
-						BackgroundColor = new SkiaSharp.SKColor(0x0106000D),
+						BackgroundColor = new SkiaSharp.SKColor((uint)Android.Resource.Color.Transparent),
 						LineMode = Microcharts.LineMode.Straight
 					};
 
@@ -454,7 +454,7 @@ namespace zeusWeather
 												  Entries = SetRainRadionsChart(_forecast[position].hour),
 												  LabelTextSize = TextSizeChart,
 												  LabelColor = SkiaSharp.SKColor.Parse("#ffffff"),
-												  BackgroundColor = new SkiaSharp.SKColor(0x0106000D),
+												  BackgroundColor = new SkiaSharp.SKColor((uint)Android.Resource.Color.Transparent),
 												  HoleRadius = 0.85f,
 												  AnimationDuration = TimeSpan.FromSeconds(3)
 											  };
@@ -574,7 +574,7 @@ namespace zeusWeather
 																		  Entries = await SetHumidityChart(_currentWeather.humidity),
 																		  LabelTextSize = TextSizeChart,
 																		  LabelColor = SkiaSharp.SKColor.Parse("#ffffff"),
-																		  BackgroundColor = new SkiaSharp.SKColor(0x0106000D),
+																		  BackgroundColor = new SkiaSharp.SKColor((uint)Android.Resource.Color.Transparent),
 																		  HoleRadius = 0.85f,
 																		  AnimationDuration = TimeSpan.FromSeconds(3),
 																		  IsAnimated = true
@@ -600,7 +600,7 @@ namespace zeusWeather
 																			  Entries = await SetAirChart(_airQuality.data.aqi, airImage),
 																			  LabelTextSize = TextSizeChart,
 																			  LabelColor = SkiaSharp.SKColor.Parse("#ffffff"),
-																			  BackgroundColor = new SkiaSharp.SKColor(0x0106000D),
+																			  BackgroundColor = new SkiaSharp.SKColor((uint)Android.Resource.Color.Transparent),
 																			  HoleRadius = 0.85f,
 																			  AnimationDuration = TimeSpan.FromSeconds(3),
 																			  IsAnimated = true
@@ -819,7 +819,7 @@ namespace zeusWeather
 																	x => x.humidity).DefaultIfEmpty(0).Average(x => x)),
 																					  LabelTextSize = TextSizeChart,
 																					  LabelColor = SkiaSharp.SKColor.Parse("#ffffff"),
-																					  BackgroundColor = new SkiaSharp.SKColor(0x0106000D),
+																					  BackgroundColor = new SkiaSharp.SKColor((uint)Android.Resource.Color.Transparent),
 																					  HoleRadius = 0.85f,
 																					  AnimationDuration = TimeSpan.FromSeconds(3)
 																				  };

@@ -580,19 +580,19 @@ namespace zeusWeather
 
                     remoteViews.SetTextViewText(Resource.Id.TextView6, DateTime.ParseExact(weather.forecast.forecastday[1].date,
                                                  "yyyy-MM-dd",
-                                                  CultureInfo.InvariantCulture).ToString("notificationTime", CultureInfo.CurrentCulture));
+                                                  CultureInfo.InvariantCulture).ToString("ddd", CultureInfo.CurrentCulture));
                     remoteViews.SetTextViewText(Resource.Id.TextView7, DateTime.ParseExact(weather.forecast.forecastday[2].date,
                                                  "yyyy-MM-dd",
-                                                  CultureInfo.InvariantCulture).ToString("notificationTime", CultureInfo.CurrentCulture));
+                                                  CultureInfo.InvariantCulture).ToString("ddd", CultureInfo.CurrentCulture));
                     remoteViews.SetTextViewText(Resource.Id.TextView8, DateTime.ParseExact(weather.forecast.forecastday[3].date,
                                                  "yyyy-MM-dd",
-                                                  CultureInfo.InvariantCulture).ToString("notificationTime", CultureInfo.CurrentCulture));
+                                                  CultureInfo.InvariantCulture).ToString("ddd", CultureInfo.CurrentCulture));
                     remoteViews.SetTextViewText(Resource.Id.TextView9, DateTime.ParseExact(weather.forecast.forecastday[4].date,
                                                  "yyyy-MM-dd",
-                                                  CultureInfo.InvariantCulture).ToString("notificationTime", CultureInfo.CurrentCulture));
+                                                  CultureInfo.InvariantCulture).ToString("ddd", CultureInfo.CurrentCulture));
                     remoteViews.SetTextViewText(Resource.Id.TextView10, DateTime.ParseExact(weather.forecast.forecastday[5].date,
                                                  "yyyy-MM-dd",
-                                                  CultureInfo.InvariantCulture).ToString("notificationTime", CultureInfo.CurrentCulture));
+                                                  CultureInfo.InvariantCulture).ToString("ddd", CultureInfo.CurrentCulture));
 
                     remoteViews.SetImageViewResource(Resource.Id.imageView_One, GetResourceId(weather.forecast.forecastday[1].day.condition.icon));
                     remoteViews.SetImageViewResource(Resource.Id.imageView_Two, GetResourceId(weather.forecast.forecastday[2].day.condition.icon));
