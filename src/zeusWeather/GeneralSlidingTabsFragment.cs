@@ -337,7 +337,7 @@ namespace zeusWeather
                                 };
                             entriesWindSpeed[i] = entry;
 
-                            var entry1 =
+                            var entryVisibility =
                                 new Entry(
                                     Convert.ToInt32(_weather.forecast.forecastday[i].day.avgvis_km))
                                 {
@@ -346,7 +346,7 @@ namespace zeusWeather
                                         Convert.ToInt32(_weather.forecast.forecastday[i].day.avgvis_km).ToString(),
                                     Color = SKColor.Parse("#2A6061")
                                 };
-                            entriesVisibility[i] = entry1;
+                            entriesVisibility[i] = entryVisibility;
                         }
                         else
                         {
@@ -364,7 +364,7 @@ namespace zeusWeather
                                 };
                             entriesWindSpeed[i] = entry;
 
-                            var entry1 =
+                            var entryVisibility =
                                 new Entry(
                                     Convert.ToInt32(_weather.forecast.forecastday[i].day.avgvis_miles))
                                 {
@@ -373,19 +373,19 @@ namespace zeusWeather
                                         Convert.ToInt32(_weather.forecast.forecastday[i].day.avgvis_miles).ToString(),
                                     Color = SKColor.Parse("#2A6061")
                                 };
-                            entriesVisibility[i] = entry1;
+                            entriesVisibility[i] = entryVisibility;
                         }
-                        var entry2 = new Entry(GetRainPossibility(_weather.forecast.forecastday[i]))
+                        var entryRainPossibility = new Entry(GetRainPossibility(_weather.forecast.forecastday[i]))
                         {
                             Label = dayOfTheWeek,
                             ValueLabel = GetRainPossibility(_weather.forecast.forecastday[i]) + " %",
                             Color = SKColor.Parse("#006CA9")
                         };
-                        entriesRainPossibility[i] = entry2;
-                        if (Math.Abs(entry2.Value) > 0)
+                        entriesRainPossibility[i] = entryRainPossibility;
+                        if (Math.Abs(entryRainPossibility.Value) > 0)
                             hasRainPossibility = true;
 
-                        var entry3 = new Entry((float) _weather.forecast.forecastday[i].day.totalprecip_mm)
+                        var entryPrecipMm = new Entry((float) _weather.forecast.forecastday[i].day.totalprecip_mm)
                         {
                             Label = dayOfTheWeek,
                             ValueLabel =
@@ -393,7 +393,7 @@ namespace zeusWeather
                                     CultureInfo.InvariantCulture),
                             Color = SKColor.Parse("#006CA9")
                         };
-                        entriesPrecipMm[i] = entry3;
+                        entriesPrecipMm[i] = entryPrecipMm;
                     }
 
                     TextView dayUvIndexText = view.FindViewById<TextView>(Resource.Id.textViewDayUvIndex);
