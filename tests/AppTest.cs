@@ -32,6 +32,7 @@ namespace zeusWeather.Tests
 
         public void Dispose()
         {
+            System.Globalization.CultureInfo.DefaultThreadCurrentCulture = null; // a test may set the phone's language
             Assert.Empty(Phone.Crashes);
             Phone.Dispose();
             Server.Dispose();

@@ -30,6 +30,7 @@ namespace zeusWeather.Tests
             Assert.EndsWith(Day(System.DateTime.Today) + ", " + Day(System.DateTime.Today, "dd"), Phone.Text("textDate"));
             Assert.Equal(Enumerable.Range(0, 12).Select(h => h * 2 + ":00"), Labels("chartTemp"));
             Assert.Equal(12, Phone.Find<ChartView>("chartWindKph").Chart.Entries.Count());
+            Assert.Equal(SkiaSharp.SKColors.Transparent, Phone.Find<ChartView>("chartWindKph").Chart.BackgroundColor);
             Phone.Tap("cancel");
             Assert.Empty(Phone.Dialogs);
         }

@@ -79,6 +79,7 @@ namespace zeusWeather.Tests
             Assert.Equal(Temp(days[1].day.mintemp_c) + " / " + Temp(days[1].day.maxtemp_c), Phone.Text("textView"));
             Assert.Equal("day" + System.IO.Path.GetFileNameWithoutExtension(days[1].day.condition.icon), Phone.Res.ShortName(Phone.Find<ImageView>("weatherW").ImageResource));
             Assert.Equal(days.Select(d => Day(DateTime.Parse(d.date))), Labels("chartView3"));
+            Assert.Equal(2, Phone.Find<ViewPager>("viewPager").ChildCount); // one view a tab
         }
 
         [Fact]
@@ -154,6 +155,19 @@ namespace zeusWeather.Tests
                 new[] { -1, 0, 20, 21, 30, 31, 50, 51, 80, 81 }.Select(a.ColorWind));
             Assert.Equal(new[] { "#5a5a8b", "#d3d3ff", "#d3d3ff", "#65D5DD", "#65D5DD", "#FFBF86", "#FFBF86", "#E52B50", "#E52B50", "#FF0000" },
                 new[] { 0, 1, 10, 11, 20, 21, 30, 31, 40, 41 }.Select(a.ColorTemperature));
+        }
+
+        // Aqi 51-100 is moderate; the donut's rest to 250 is never below 0.
+        [Theory]
+        [InlineData(100, "mist_Air", 150)]
+        [InlineData(300, "background_Air", 0)]
+        public void AirQualityDonutShowsTheAqiBand(int aqi, string image, float rest)
+        {
+            var w = JsonConvert.DeserializeObject<WeatherModel>(Forecast());
+            w.AirQuality.data.aqi = aqi;
+            Phone.Launch(new Android.Content.Intent(Phone.Application, typeof(MainActivity)).PutExtra("weatherMainActivity", JsonConvert.SerializeObject(w)));
+            Assert.Equal(image, Phone.Res.ShortName(Phone.Find<ImageView>("AirImage").ImageResource));
+            Assert.Equal(new[] { aqi, rest }, Phone.Find<ChartView>("radial_chart_view_Air").Chart.Entries.Select(e => e.Value));
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 using Android.OS;
@@ -101,6 +102,8 @@ namespace zeusWeather.Tests
             Assert.IsType<MainActivity>(Phone.Top);
             Assert.Equal(high.Title, Phone.AlertShown.Title);
             Assert.Equal(high.Text, Phone.AlertShown.Message);
+            Phone.TapNotification(Wind);
+            Assert.Equal(Phone.Notifications[Wind].Text, Phone.AlertShown.Message);
         }
 
         [Theory]
@@ -111,6 +114,7 @@ namespace zeusWeather.Tests
             // the next minute at least 10 s away, so the service is up before it comes
             var at = DateTime.Now.AddSeconds(70);
             Phone.Prefs.Edit().PutString("notification_Time", at.ToString("H:m", Inv)).PutBoolean("notification_Time_State", enabled).Commit();
+            var french = CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("fr-FR"); // a phone set to French
             LaunchWithService();
             Phone.Prefs.Edit().PutString("weather_Temp", "null").Commit(); // the background fetch stores it anew
             var end = at.AddSeconds(30 - at.Second); // the service posts it 9 s after the time
@@ -122,7 +126,7 @@ namespace zeusWeather.Tests
             }
 
             var today = Cached().forecast.forecastday[0];
-            Assert.Equal("Weather for " + DateTime.Today.ToString("dddd, dd", Inv), Phone.Notifications[Daily].Title);
+            Assert.Equal("Weather for " + DateTime.Today.ToString("dddd, dd", french), Phone.Notifications[Daily].Title);
             Assert.Equal($"Today: {today.day.condition.text}, from {Deg(today.day.mintemp_c)} to {Deg(today.day.maxtemp_c)}", Phone.Notifications[Daily].Text);
         }
 
@@ -137,8 +141,8 @@ namespace zeusWeather.Tests
             foreach (var hours in new[] { 2, 3 })
             {
                 var w = Calm();
-                SetHours(w.forecast.forecastday[1], 0, hours, h => { h.temp_c = 30; h.wind_kph = 60; h.will_it_snow = 1; });
-                SetHours(w.forecast.forecastday[1], 10, hours, h => h.temp_c = -5);
+                SetHours(w.forecast.forecastday[1], 24 - hours, hours, h => { h.temp_c = 30; h.wind_kph = 60; h.will_it_snow = 1; });
+                SetHours(w.forecast.forecastday[2], 24 - hours, hours, h => h.temp_c = -5); // hours up to 23:00
                 Alerts(w, methods);
                 var posted = new[] { High, Low, Wind, Snow }.Where(Phone.Notifications.ContainsKey);
                 if (hours == 2) Assert.Empty(posted);

@@ -27,6 +27,14 @@ namespace zeusWeather.Tests
             Assert.Equal((S(Resource.String.buttonok), S(Resource.String.buttoncancle)), (Phone.AlertShown.ButtonText, Phone.AlertShown.NegativeButtonText));
             Phone.PressDialogButton();
             Assert.Equal(Android.Provider.Settings.ActionWifiSettings, Phone.OtherAppScreen.Action);
+
+            // back online, and back to the app more than two hours later: it fetches anew
+            Phone.NetworkConnected = true;
+            ((MainActivity)Phone.Top)._LastViewTime = DateTime.Now.AddHours(-3);
+            var before = Fetches;
+            Phone.PressBack();
+            Assert.Equal(before + 1, Fetches);
+            Assert.Contains(S(Resource.String.update_weather_data), Phone.Toasts);
         }
 
         [Fact]
@@ -78,6 +86,25 @@ namespace zeusWeather.Tests
             LaunchWith(Forecast(-20));
             Assert.Throws<InvalidOperationException>(() => Phone.Text("city"));
             Assert.Empty(Phone.Dialogs);
+        }
+
+        // with no saved place it fetches nothing; a fetch that fails is no refresh either
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void PullToRefreshSaysRefreshedOnlyAfterAFetchThatGotTheWeather(bool savedPlaceButNoServer)
+        {
+            var forecast = Forecast();
+            if (savedPlaceButNoServer)
+            {
+                Phone.Prefs.Edit().PutString("last_location_Latitude", "48.87").PutString("last_location_Longitude", "2.33").Commit();
+                PointAt(UnusedAddress());
+            }
+            LaunchWith(forecast);
+            Phone.MovePager("viewPager", 1);
+            Phone.Pull("swipe_container");
+            Assert.Equal(savedPlaceButNoServer ? 1 : 0, Fetches);
+            Assert.DoesNotContain(S(Resource.String.Refreshed), Phone.Toasts);
         }
 
         [Fact]

@@ -90,6 +90,9 @@ namespace zeusWeather.Tests
             Phone.Wait(1.2);
             Phone.TapWidget(id);
             Assert.Null(Phone.Top);
+            Phone.Prefs.Edit().PutString("click_timeS", DateTime.Now.AddDays(-30).ToString("o", Inv)).Commit(); // the last tap a month ago
+            Phone.TapWidget(id);
+            Assert.Null(Phone.Top);
             Phone.TapWidget(id);
             Assert.IsType<MainActivity>(Phone.Top);
         }

@@ -135,7 +135,7 @@ namespace zeusWeather
             }
             DateTime useDateTime = DateTime.Now;
             var span = useDateTime - clickTime;
-            int diffTime = (int)span.TotalMilliseconds;
+            double diffTime = span.TotalMilliseconds;
 
             prefs.Edit().PutString("click_timeS", useDateTime.ToString("o", CultureInfo.InvariantCulture)).Commit();
 

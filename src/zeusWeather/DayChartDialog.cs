@@ -213,7 +213,7 @@ namespace zeusWeather
                 LabelColor = SKColor.Parse("#ffffff"),
                 LabelOrientation = Microcharts.Orientation.Horizontal,
                 ValueLabelOrientation = Microcharts.Orientation.Horizontal,
-                BackgroundColor = new SKColor((uint)Android.Resource.Color.Transparent),
+                BackgroundColor = SKColors.Transparent,
                 LineMode = LineMode.Straight
             };
             var chartView = v.FindViewById<ChartView>(Resource.Id.chartTemp);
@@ -226,7 +226,7 @@ namespace zeusWeather
                 LabelColor = SKColor.Parse("#ffffff"),
                 LabelOrientation = Microcharts.Orientation.Horizontal,
                 ValueLabelOrientation = Microcharts.Orientation.Horizontal,
-                BackgroundColor = new SKColor((uint)Android.Resource.Color.Transparent),
+                BackgroundColor = SKColors.Transparent,
                 LineMode = LineMode.Straight
             };
             var chartViewWindKph = v.FindViewById<ChartView>(Resource.Id.chartWindKph);
@@ -239,7 +239,7 @@ namespace zeusWeather
                 LabelColor = SKColor.Parse("#ffffff"),
                 LabelOrientation = Microcharts.Orientation.Horizontal,
                 ValueLabelOrientation = Microcharts.Orientation.Horizontal,
-                BackgroundColor = new SKColor((uint)Android.Resource.Color.Transparent),
+                BackgroundColor = SKColors.Transparent,
                 LineMode = LineMode.Straight
             };
             var chartViewVisKm = v.FindViewById<ChartView>(Resource.Id.chartVisKm);
@@ -252,7 +252,7 @@ namespace zeusWeather
                 LabelColor = SKColor.Parse("#ffffff"),
                 LabelOrientation = Microcharts.Orientation.Horizontal,
                 ValueLabelOrientation = Microcharts.Orientation.Horizontal,
-                BackgroundColor = new SKColor((uint)Android.Resource.Color.Transparent),
+                BackgroundColor = SKColors.Transparent,
                 LineMode = LineMode.Straight
             };
             var chartViewSnow = v.FindViewById<ChartView>(Resource.Id.chartSnow);
@@ -265,7 +265,7 @@ namespace zeusWeather
                 LabelColor = SKColor.Parse("#BBEEEE"),
                 LabelOrientation = Microcharts.Orientation.Horizontal,
                 ValueLabelOrientation = Microcharts.Orientation.Horizontal,
-                BackgroundColor = new SKColor((uint)Android.Resource.Color.Transparent),
+                BackgroundColor = SKColors.Transparent,
                 LineMode = LineMode.Straight
             };
             var chartViewRain = v.FindViewById<ChartView>(Resource.Id.chartRain);
@@ -278,7 +278,7 @@ namespace zeusWeather
                 LabelColor = SKColor.Parse("#bfc9d3"),
                 LabelOrientation = Microcharts.Orientation.Horizontal,
                 ValueLabelOrientation = Microcharts.Orientation.Horizontal,
-                BackgroundColor = new SKColor((uint)Android.Resource.Color.Transparent),
+                BackgroundColor = SKColors.Transparent,
                 LineMode = LineMode.Straight
             };
             var chartViewPrecip = v.FindViewById<ChartView>(Resource.Id.chartPrecip);

@@ -176,14 +176,15 @@ namespace zeusWeather
                 _lastLocationLongitude = prefs.GetString("last_location_Longitude", "null");
                 if (_lastLocationLatitude != "null" && _lastLocationLongitude != "null")
                 {
-                    new GetWeather(Context, _lastLocationLatitude, _lastLocationLongitude, false).Execute("");
+                    var getWeather = new GetWeather(Context, _lastLocationLatitude, _lastLocationLongitude, false).Execute("");
                     Context.RunOnUiThread(() =>
                         Toast.MakeText(Context, Context.Resources.GetString(Resource.String.Refreshing), ToastLength.Long)
                             .Show());
+                    if (getWeather.GetResult() != "null")
+                    Context.RunOnUiThread(() =>
+                        Toast.MakeText(Context, Context.Resources.GetString(Resource.String.Refreshed), ToastLength.Long).Show());
                 }
                 Thread.Sleep(1000);
-                Context.RunOnUiThread(() =>
-                    Toast.MakeText(Context, Context.Resources.GetString(Resource.String.Refreshed), ToastLength.Long).Show());
             }
 
             public override Java.Lang.Object InstantiateItem(ViewGroup container, int position)
@@ -206,6 +207,7 @@ namespace zeusWeather
 
                 if (position == 1)
                 {
+                    container.RemoveView(view);
                     view = LayoutInflater.From(container.Context).Inflate(Resource.Layout.TableForecast, container, false);
                     container.AddView(view);
 

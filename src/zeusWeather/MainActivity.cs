@@ -624,6 +624,8 @@ namespace zeusWeather
                         _lastLocationLatitude = prefs.GetString("last_location_Latitude", "null");
                         _lastLocationLongitude = prefs.GetString("last_location_Longitude", "null");
                     }
+                    _connectivityManager = (ConnectivityManager)GetSystemService(Context.ConnectivityService);
+                    _networkInfo = _connectivityManager.ActiveNetworkInfo;
                     if (_networkInfo == null || !_networkInfo.IsConnected)
                     {
                         if (weatherTemp != "null")

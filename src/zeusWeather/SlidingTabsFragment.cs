@@ -348,7 +348,7 @@ namespace zeusWeather
 						LabelColor = SkiaSharp.SKColor.Parse("#ffffff"),
 						LabelOrientation = Microcharts.Orientation.Default,
 						ValueLabelOrientation = Microcharts.Orientation.Default,
-						BackgroundColor = new SkiaSharp.SKColor((uint)Android.Resource.Color.Transparent),
+						BackgroundColor = SkiaSharp.SKColors.Transparent,
 						LineMode = Microcharts.LineMode.Straight
 					};
 
@@ -366,7 +366,7 @@ namespace zeusWeather
 						LabelColor = SkiaSharp.SKColor.Parse("#ffffff"),
 						LabelOrientation = Microcharts.Orientation.Default,
 						ValueLabelOrientation = Microcharts.Orientation.Default,
-						BackgroundColor = new SkiaSharp.SKColor((uint)Android.Resource.Color.Transparent),
+						BackgroundColor = SkiaSharp.SKColors.Transparent,
 						LineMode = Microcharts.LineMode.Straight
 					};
 
@@ -385,7 +385,7 @@ namespace zeusWeather
 						LabelColor = SkiaSharp.SKColor.Parse("#ffffff"),
 						LabelOrientation = Microcharts.Orientation.Default,
 						ValueLabelOrientation = Microcharts.Orientation.Default,
-						BackgroundColor = new SkiaSharp.SKColor((uint)Android.Resource.Color.Transparent),
+						BackgroundColor = SkiaSharp.SKColors.Transparent,
 						LineMode = Microcharts.LineMode.Straight,
 					};
 
@@ -413,7 +413,7 @@ namespace zeusWeather
 						LabelColor = SkiaSharp.SKColor.Parse("#BBEEEE"),
 						LabelOrientation = Microcharts.Orientation.Horizontal,
 						ValueLabelOrientation = Microcharts.Orientation.Default,
-						BackgroundColor = new SkiaSharp.SKColor((uint)Android.Resource.Color.Transparent),
+						BackgroundColor = SkiaSharp.SKColors.Transparent,
 						LineMode = Microcharts.LineMode.Straight
 
 					};
@@ -437,7 +437,7 @@ namespace zeusWeather
 						LabelColor = SkiaSharp.SKColor.Parse("#BBEEEE"),
 						LabelOrientation = Microcharts.Orientation.Default,
 						ValueLabelOrientation = Microcharts.Orientation.Default,
-						BackgroundColor = new SkiaSharp.SKColor((uint)Android.Resource.Color.Transparent),
+						BackgroundColor = SkiaSharp.SKColors.Transparent,
 						LineMode = Microcharts.LineMode.Straight
 					};
 
@@ -454,7 +454,7 @@ namespace zeusWeather
 												  Entries = SetRainRadionsChart(_forecast[position].hour),
 												  LabelTextSize = TextSizeChart,
 												  LabelColor = SkiaSharp.SKColor.Parse("#ffffff"),
-												  BackgroundColor = new SkiaSharp.SKColor((uint)Android.Resource.Color.Transparent),
+												  BackgroundColor = SkiaSharp.SKColors.Transparent,
 												  HoleRadius = 0.85f,
 												  AnimationDuration = TimeSpan.FromSeconds(3)
 											  };
@@ -574,7 +574,7 @@ namespace zeusWeather
 																		  Entries = await SetHumidityChart(_currentWeather.humidity),
 																		  LabelTextSize = TextSizeChart,
 																		  LabelColor = SkiaSharp.SKColor.Parse("#ffffff"),
-																		  BackgroundColor = new SkiaSharp.SKColor((uint)Android.Resource.Color.Transparent),
+																		  BackgroundColor = SkiaSharp.SKColors.Transparent,
 																		  HoleRadius = 0.85f,
 																		  AnimationDuration = TimeSpan.FromSeconds(3),
 																		  IsAnimated = true
@@ -600,7 +600,7 @@ namespace zeusWeather
 																			  Entries = await SetAirChart(_airQuality.data.aqi, airImage),
 																			  LabelTextSize = TextSizeChart,
 																			  LabelColor = SkiaSharp.SKColor.Parse("#ffffff"),
-																			  BackgroundColor = new SkiaSharp.SKColor((uint)Android.Resource.Color.Transparent),
+																			  BackgroundColor = SkiaSharp.SKColors.Transparent,
 																			  HoleRadius = 0.85f,
 																			  AnimationDuration = TimeSpan.FromSeconds(3),
 																			  IsAnimated = true
@@ -819,7 +819,7 @@ namespace zeusWeather
 																	x => x.humidity).DefaultIfEmpty(0).Average(x => x)),
 																					  LabelTextSize = TextSizeChart,
 																					  LabelColor = SkiaSharp.SKColor.Parse("#ffffff"),
-																					  BackgroundColor = new SkiaSharp.SKColor((uint)Android.Resource.Color.Transparent),
+																					  BackgroundColor = SkiaSharp.SKColors.Transparent,
 																					  HoleRadius = 0.85f,
 																					  AnimationDuration = TimeSpan.FromSeconds(3)
 																				  };
@@ -1692,13 +1692,13 @@ namespace zeusWeather
 				//Aqi: 201-300 => Very Unhealthy
 				//Aqi: 301-500 => Hazardous
 
-				if (airIndex > 50 && airIndex < 100)
+				if (airIndex > 50 && airIndex <= 100)
 				{
 					airPic.SetImageResource(Resource.Drawable.mist_Air);
 					polarColor = _context.Resources.GetString(Resource.Color.UvLight_ModerateL);
 				}
 
-				if ((airIndex > 100 && airIndex < 150) || airIndex > 150)
+				if ((airIndex > 100 && airIndex < 150) || airIndex >= 150)
 				{
 					airPic.SetImageResource(Resource.Drawable.background_Air);
 					polarColor = "#B3FFBF86";
@@ -1715,7 +1715,7 @@ namespace zeusWeather
 					{
 						Color = SkiaSharp.SKColor.Parse(polarColor)
 					},
-					new Microcharts.Entry(250-airIndex)
+					new Microcharts.Entry(Math.Max(0, 250-airIndex))
 					{
 						Color = SkiaSharp.SKColor.Parse("#40ededed")
 					}

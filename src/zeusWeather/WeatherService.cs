@@ -168,7 +168,7 @@ namespace zeusWeather
             for (int i = 0; i < 7; i++)
             {
                 var countDayHour = 0;
-                for (int j = 0; j < 23; j++)
+                for (int j = 0; j < 24; j++)
                 {
                     if (weather.forecast.forecastday[i].hour[j].will_it_snow == 1)
                         countDayHour++;
@@ -231,7 +231,7 @@ namespace zeusWeather
             {
                 var countDayHour = 0;
                 var maxTemp = 0;
-                for (int j = 0; j < 23; j++)
+                for (int j = 0; j < 24; j++)
                 {
 
                     if (Convert.ToInt32(weather.forecast.forecastday[i].hour[j].temp_c) >= highTemperatureAlert)
@@ -298,7 +298,7 @@ namespace zeusWeather
             {
                 var countDayHour = 0;
                 var maxWindSpeed = 0;
-                for (int j = 0; j < 23; j++)
+                for (int j = 0; j < 24; j++)
                 {
                     if (Convert.ToInt32(weather.forecast.forecastday[i].hour[j].wind_kph) >= windSpeedAlert)
                         countDayHour++;
@@ -412,7 +412,7 @@ namespace zeusWeather
             stackBuilder.AddParentStack(Class.FromType(typeof(MainActivity)));
             stackBuilder.AddNextIntent(resultIntent);
 
-            PendingIntent pendingIntent = stackBuilder.GetPendingIntent(3, (int)PendingIntentFlags.UpdateCurrent);
+            PendingIntent pendingIntent = stackBuilder.GetPendingIntent(6, (int)PendingIntentFlags.UpdateCurrent);
 
             Notification.Builder builder = new Notification.Builder(this)
                         .SetSmallIcon(Resource.Drawable.sun)
@@ -439,7 +439,7 @@ namespace zeusWeather
             {
                 var countDayHour = 0;
                 var minTemp = lowTemperatureAlert;
-                for (int j = 0; j < 23; j++)
+                for (int j = 0; j < 24; j++)
                 {
                     if (Convert.ToInt32(weather.forecast.forecastday[i].hour[j].temp_c) <= lowTemperatureAlert)
                         countDayHour++;
@@ -539,7 +539,7 @@ namespace zeusWeather
                 if ((activeConnection != null) && activeConnection.IsConnected)
                     if (latitude != "null" && longitude != "null")
                     {
-                        new GetWeatherService(latitude, longitude, Application.Context).Execute("");
+                        new GetWeatherService(latitude, longitude, Application.Context).Execute("").GetResult();
                         _widgetUpdate = 0;
                     }
             }
@@ -650,7 +650,7 @@ namespace zeusWeather
 
             if (latitude != "null" && longitude != "null")
             {
-                new GetWeatherService(latitude, longitude, Application.Context).Execute("");
+                new GetWeatherService(latitude, longitude, Application.Context).Execute("").GetResult();
             }
 
             System.Threading.Thread.Sleep(9000);
@@ -673,7 +673,7 @@ namespace zeusWeather
                                                  "yyyy-MM-dd",
                                                  CultureInfo.InvariantCulture);
                 var messageHeder = Resources.GetString(Resource.String.Notification_Today_Title)
-                       + date.ToString("dddd", CultureInfo.InvariantCulture) + ", " + date.ToString("dd", CultureInfo.InvariantCulture);
+                       + date.ToString("dddd", CultureInfo.CurrentCulture) + ", " + date.ToString("dd", CultureInfo.CurrentCulture);
 
 
                 NotificationMessage notificationMessage = new NotificationMessage

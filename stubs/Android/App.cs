@@ -248,7 +248,7 @@ namespace Android.App
     public class PendingIntent : Java.Lang.Object
     {
         private readonly Phone _phone;
-        public Intent Intent { get; }
+        public Intent Intent { get; private set; }
         private readonly bool _broadcast;
 
         internal PendingIntent(Phone phone, Intent intent, bool broadcast)
@@ -259,10 +259,24 @@ namespace Android.App
         }
 
         public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) =>
-            new PendingIntent(context.Phone, intent, false);
+            Get(context.Phone, requestCode, intent, flags, false);
 
         public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, PendingIntentFlags flags) =>
-            new PendingIntent(context.Phone, intent, true);
+            Get(context.Phone, requestCode, intent, flags, true);
+
+        /// <summary>The phone keeps one PendingIntent per request code and intent, extras aside; UpdateCurrent gives it the new extras.</summary>
+        private static PendingIntent Get(Phone phone, int requestCode, Intent intent, PendingIntentFlags flags, bool broadcast)
+        {
+            var key = broadcast + " " + requestCode + " " + intent;
+            lock (phone.PendingIntents)
+            {
+                if (!phone.PendingIntents.TryGetValue(key, out var pending))
+                    phone.PendingIntents[key] = pending = new PendingIntent(phone, intent, broadcast);
+                else if ((flags & PendingIntentFlags.UpdateCurrent) != 0)
+                    pending.Intent = intent;
+                return pending;
+            }
+        }
 
         /// <summary>Performs the operation, as when the user taps what holds it.</summary>
         public void Send()

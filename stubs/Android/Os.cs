@@ -19,26 +19,33 @@ namespace Android.OS
 
         protected virtual void OnPostExecute(TResult result) { }
 
+        private Task<TResult> _task;
+
         /// <summary>Runs RunInBackground off the UI thread, then posts OnPostExecute to it.</summary>
         public AsyncTask<TParams, TProgress, TResult> Execute(params TParams[] @params)
         {
             var phone = Phone.Current;
             phone.BeginWork();
-            Task.Run(() =>
+            _task = Task.Run(() =>
             {
                 try
                 {
                     var result = RunInBackground(@params);
                     phone.Post(() => { try { OnPostExecute(result); } finally { phone.EndWork(); } });
+                    return result;
                 }
                 catch (System.Exception e)
                 {
                     phone.Crash(e);
                     phone.EndWork();
+                    return default(TResult);
                 }
             });
             return this;
         }
+
+        /// <summary>Waits for RunInBackground and returns its result; OnPostExecute is posted by then.</summary>
+        public TResult GetResult() => _task.Result;
     }
 
     public class Handler : Java.Lang.Object

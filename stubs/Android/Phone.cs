@@ -63,6 +63,7 @@ namespace Android.StandIn
         public readonly List<Exception> Crashes = new List<Exception>();
         public readonly Dictionary<Type, Service> Services = new Dictionary<Type, Service>();
         public readonly List<ILocationListener> LocationListeners = new List<ILocationListener>();
+        internal readonly Dictionary<string, PendingIntent> PendingIntents = new Dictionary<string, PendingIntent>();
         public bool ProcessEnded;
         /// <summary>Another app's screen that the app started and that covers it, if any.</summary>
         public Intent OtherAppScreen;
